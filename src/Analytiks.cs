@@ -138,9 +138,9 @@ public class Analytiks : MonoBehaviour
 			string unhashed = SystemInfo.deviceUniqueIdentifier + "HASH_SALT_PLACEHOLDER";
 			string hash = Md5.Md5Sum(unhashed);
 			// The local offset from UTC is taken as the difference between local time and UTC,
-			// rendered as TimeSpan text.
+			// rendered as TimeSpan text, padded so a whole offset such as 00:00:00 can be cut too.
 			string withat = (DateTime.Now - DateTime.UtcNow).ToString();
-			string timeZone = withat.Substring(0, 9);
+			string timeZone = withat.PadRight(9, '.').Substring(0, 9);
 			// If the ninth character is a fractional-second dot, it is trimmed off.
 			if (timeZone[8].ToString() == ".") {
 				timeZone = timeZone.Substring(0, 8);
@@ -227,7 +227,7 @@ public class Analytiks : MonoBehaviour
         // DateTime text: date at 0..9 and time at 11..18.
         logDate = System.DateTime.Now.ToString ();
         string withat = (System.DateTime.Now - System.DateTime.UtcNow).ToString();
-        timeZone = withat.Substring(0, 9);
+        timeZone = withat.PadRight(9, '.').Substring(0, 9);
 		if (timeZone[8].ToString() == ".") {
 			timeZone = timeZone.Substring(0, 8);
 		}
