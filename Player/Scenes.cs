@@ -11,7 +11,7 @@ using UnityEngine.XR.Interaction.Toolkit.Interactors;
 /// components and inspector values the scripts read) and registers it with the stand-in
 /// SceneManager. Art is blank placeholders; sounds are silent clips of a given length.
 /// </summary>
-public static class Scenes
+public static partial class Scenes
 {
 	public static readonly string[] Variants = { "Klondike", "Freecell", "Spider", "Cruel", "Canfield", "Tripeak" };
 
@@ -29,9 +29,9 @@ public static class Scenes
 		variantPrefabs = Engine.BuildPrefab(() => Variants.Select(VariantPrefab).ToArray());
 		Engine.RegisterScene("Intro", BuildIntro);
 		Engine.RegisterScene("Game", BuildGame);
-		Engine.RegisterScene("Settings", () => { BuildMenu("Settings"); });
-		Engine.RegisterScene("Instructions", () => { BuildMenu("Instructions"); });
-		Engine.RegisterScene("About", () => { BuildMenu("About"); });
+		Engine.RegisterScene("Settings", BuildSettings);
+		Engine.RegisterScene("Instructions", BuildInstructions);
+		Engine.RegisterScene("About", BuildAbout);
 	}
 
 	// ---- building blocks ----

@@ -95,9 +95,11 @@ namespace UnityEngine
             Physics.Step(Time.deltaTime);
             XR.Interaction.Toolkit.Interactors.XRBaseInteractor.StepAll();
             Safe(BeforeUpdate);
-            foreach (MonoBehaviour mb in toStart.ToList())
+            // Scripts made by another's Start start in the same frame, before any Update.
+            while (toStart.Count > 0)
             {
-                toStart.Remove(mb);
+                MonoBehaviour mb = toStart[0];
+                toStart.RemoveAt(0);
                 if (mb.destroyed || mb.started || !mb.enabled || !mb.gameObject.activeInHierarchy) continue;
                 mb.started = true;
                 CallMessage(mb, "Start");
@@ -194,7 +196,8 @@ namespace UnityEngine
             if (obj.destroyed) return;
             if (obj is GameObject g)
             {
-                foreach (GameObject o in g.SelfAndDescendants(true).Reverse().ToList())
+                List<GameObject> all = g.SelfAndDescendants(true).ToList();
+                foreach (GameObject o in Enumerable.Reverse(all))
                 {
                     foreach (MonoBehaviour mb in o.components.OfType<MonoBehaviour>().ToList())
                     {
@@ -205,7 +208,7 @@ namespace UnityEngine
                     foreach (Component c in o.components) c.destroyed = true;
                 }
                 g.transform.parentT?.children.Remove(g.transform);
-                foreach (GameObject o in g.SelfAndDescendants(true).ToList()) o.destroyed = true;
+                foreach (GameObject o in all) o.destroyed = true;
                 objects.RemoveAll(o => o.destroyed);
             }
             else if (obj is Component c)
