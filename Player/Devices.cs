@@ -28,7 +28,7 @@ public static class Devices
 				break;
 			case "key":
 				Input.QueueKeyPress(w[1].Replace('_', ' '), w.Skip(2).Select(m => m.Replace('_', ' ')).ToArray());
-				for (int i = 0; i < 3; i++) Engine.Frame();
+				for (int i = 0; i < 4; i++) Engine.Frame();
 				break;
 			case "scroll":
 				Input.QueueAxis("Mouse ScrollWheel", F(w[1]));
@@ -48,7 +48,10 @@ public static class Devices
 				Engine.Frame();
 				break;
 			case "finger":
-				Find("Right Index Bone").transform.position = new Vector3(F(w[1]), F(w[2]), F(w[3]));
+				// The hand moves as a whole: the thumb keeps its place beside the index (a pinch holds).
+				Vector3 to = new Vector3(F(w[1]), F(w[2]), F(w[3]));
+				Find("Right Thumb").transform.position += to - Find("Right Index Bone").transform.position;
+				Find("Right Index Bone").transform.position = to;
 				Engine.Frame();
 				break;
 			case "pinch":

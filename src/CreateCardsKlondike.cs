@@ -1325,8 +1325,8 @@ public class CreateCardsKlondike : MonoBehaviour {
     }
 
     /// <summary>
-    /// Fetches a deal known to be winnable; on failure it turns the option off and reruns Start to
-    /// deal a random game.
+    /// Fetches a deal known to be winnable; on failure it turns the option off, removes the cards
+    /// and bases Start made and reruns Start to deal a random game.
     /// </summary>
     IEnumerator GetFinnishableGame()
     {
@@ -1341,6 +1341,9 @@ public class CreateCardsKlondike : MonoBehaviour {
             if (www.result != UnityWebRequest.Result.Success){
                 Debug.Log("Error:" + www.error);
 				UISettings.finishable=false;
+				// The cards and bases made for the fetched deal give way to those of a random one.
+				for(int i=0;i<52;i++){ Destroy(CardsArray[i].card); }
+				for(int i=0;i<5;i++){ Destroy(BasesArray[i]); }
                 Start();
             }else{
                 // The reply is used directly as a saved-state string, so it must follow the same

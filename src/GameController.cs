@@ -106,13 +106,16 @@ public class GameController : MonoBehaviour {
 
 	/// <summary>
 	/// Undo runs only while a game is in progress in the "Game" scene and no card is being grabbed
-	/// or dealt. Those checks read the Klondike statics for every variant.
+	/// or dealt. Those checks read the running variant's own statics, in the order of gameNames.
 	/// </summary>
 	public void UndoMovePR() {
-		if (!CreateCardsKlondike.finished) {  //If a game is in play
+		bool[] finished = { CreateCardsKlondike.finished, CreateCardsFreecell.finished, CreateCardsSpider.finished, CreateCardsCruel.finished, CreateCardsCanfield.finished, CreateCardsTripeak.finished };
+		bool[] grabbing = { ControlCardKlondike.grabbing, ControlCardFreecell.grabbing, ControlCardSpider.grabbing, ControlCardCruel.grabbing, ControlCardCanfield.grabbing, ControlCardTripeak.grabbing };
+		bool[] dealing = { CreateCardsKlondike.dealing, CreateCardsFreecell.dealing, CreateCardsSpider.dealing, CreateCardsCruel.dealing, CreateCardsCanfield.dealing, CreateCardsTripeak.dealing };
+		if (!finished[UISettings.selectedGame]) {  //If a game is in play
 			if (Application.loadedLevelName == "Game") {
-				if (!ControlCardKlondike.grabbing) {
-					if (!CreateCardsKlondike.dealing) {
+				if (!grabbing[UISettings.selectedGame]) {
+					if (!dealing[UISettings.selectedGame]) {
 						if (UISettings.gameNames[UISettings.selectedGame] == "Klondike") {
 							// The field is null when the game was not started by this Start call,
 							// so the clone is found by name instead.

@@ -62,14 +62,15 @@ namespace UnityEngine
         }
 
         /// <summary>
-        /// Device side: the key goes down on the next frame and up on the one after; the modifiers
-        /// (e.g. "left cmd") are held through both and released a frame later.
+        /// Device side: the key goes down on the next frame and up two frames later (a tap is held
+        /// for more than one frame, as keys read with GetKey need); the modifiers (e.g. "left cmd")
+        /// are held through and released a frame later.
         /// </summary>
         public static void QueueKeyPress(string key, params string[] modifiers)
         {
-            foreach (string m in modifiers) { queued.Add((1, m, true)); queued.Add((3, m, false)); }
+            foreach (string m in modifiers) { queued.Add((1, m, true)); queued.Add((4, m, false)); }
             queued.Add((1, key, true));
-            queued.Add((2, key, false));
+            queued.Add((3, key, false));
         }
 
         /// <summary>Device side: the axis reads this value for the next frame only (e.g. the scroll wheel).</summary>

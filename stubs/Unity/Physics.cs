@@ -134,6 +134,9 @@ namespace UnityEngine
             HashSet<GameObject> own = new HashSet<GameObject>(rb.gameObject.SelfAndDescendants(true));
             List<Collider> mine = all.Where(c => !c.isTrigger && c.attachedRigidbody == rb).ToList();
             List<Collider> others = all.Where(c => !c.isTrigger && !own.Contains(c.gameObject)).ToList();
+            // Moving bodies do not stop one another, and a rising body leaves what it overlaps (Unity
+            // pushes them apart), so the win's explosion throws every card at once.
+            others = others.Where(o => (o.attachedRigidbody == null || o.attachedRigidbody.isKinematic) && !(total.y > 0 && mine.Any(m => Overlap(m, o)))).ToList();
             if (!contacts.TryGetValue(rb, out HashSet<Collider> touching)) contacts[rb] = touching = new HashSet<Collider>();
             int n = Math.Min(400, Math.Max(1, (int)Math.Ceiling(total.magnitude / subStep)));
             for (int i = 0; i < n; i++)
