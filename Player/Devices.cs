@@ -132,7 +132,7 @@ public static class Devices
 			Component control = card.GetComponent("ControlCard" + variant);
 			int number = Field<int>(control, "mynumber"), suite = Field<int>(control, "mysuite");
 			sb.AppendFormat(CultureInfo.InvariantCulture, "{0,2} {1,-2}{2} {3,-4} at ({4:F2}, {5:F2}, {6:F2}) on {7} pile {8}{9}\n",
-				i, Rank(number), "?CDHS"[Math.Clamp(suite, 0, 4)], t.forward.y < 0 ? "down" : "up",
+				i, Rank(number), "?CHSD"[Math.Clamp(suite, 0, 4)], t.forward.y < 0 ? "down" : "up", // suits 1 and 3 share a colour
 				t.position.x, t.position.y, t.position.z, t.parent ? Name(t.parent, cards, bases) : "-", Pile(t, cards, bases),
 				Field<bool>(control, "thelast") ? " last" : "");
 		}
