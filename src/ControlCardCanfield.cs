@@ -521,7 +521,7 @@ public class ControlCardCanfield : MonoBehaviour
         }
         else
         {
-            CreateCardsCruel.movescounter++;
+            CreateCardsCanfield.movescounter++;
         }
         
         if (!GameController.animating)

@@ -480,7 +480,7 @@ public class CreateCardsCanfield : MonoBehaviour {
                         lastTr = CardsArray[dealnum].card.transform;
                         dealnum -= 1;
                     }
-                    CardsArray[dealnum].card.SendMessage("MakeLast", true);
+                    CardsArray[dealnum + 1].card.SendMessage("MakeLast", true);
                     DeckArray = new Stack<object>();
                     HelperArray = new Stack<object>();
                     MovesArray = new Stack<bool>();
@@ -862,7 +862,7 @@ public class CreateCardsCanfield : MonoBehaviour {
     void SaveGame()
     {
         UISettings.savedGame = "";
-        if (finished)
+        if (finished || UISettings.startNewGame)
         {
             PlayerPrefs.SetString("SavedGame", UISettings.savedGame);
             PlayerPrefs.Save();
@@ -1144,7 +1144,8 @@ public class CreateCardsCanfield : MonoBehaviour {
         {
             if (!GameController.animating && !dealing)
             {
-                deal3 = true;
+                // The key clicks the stock base, so the deal is recorded for undo as a click is.
+                BasesArray[0].SendMessage("OnMouseUpPR");
             }
         }
         //Deal 3
@@ -1280,6 +1281,7 @@ public class CreateCardsCanfield : MonoBehaviour {
                         yield return null;
                     }
                     card2.card.transform.parent = card1.card.transform;
+                    card1.card.SendMessage("MakeLast", false);
                     card2.card.SendMessage("MoveCardFalling", new Vector3(card2.card.transform.position.x, card2.card.transform.position.y - 0.1f, card2.card.transform.position.z));
                 }
 
@@ -1301,6 +1303,7 @@ public class CreateCardsCanfield : MonoBehaviour {
                         yield return null;
                     }
                     card3.card.transform.parent = card2.card.transform;
+                    card2.card.SendMessage("MakeLast", false);
                     card3.card.SendMessage("MoveCardFalling", new Vector3(card3.card.transform.position.x, card3.card.transform.position.y - 0.1f, card3.card.transform.position.z));
                 }
             }

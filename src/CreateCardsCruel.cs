@@ -433,7 +433,7 @@ public class CreateCardsCruel : MonoBehaviour {
     void SaveGame()
     {
         UISettings.savedGame = "";
-        if (finished)
+        if (finished || UISettings.startNewGame)
         {
             PlayerPrefs.SetString("SavedGame", UISettings.savedGame);
             PlayerPrefs.Save();
@@ -724,7 +724,8 @@ public class CreateCardsCruel : MonoBehaviour {
         {
             if (GameController.animating == false && dealing == false)
             {
-                redeal = true;
+                // The key clicks the redeal base, so the redeal is recorded for undo as a click is.
+                BasesArray[0].SendMessage("OnMouseUpPR");
             }
         }
 

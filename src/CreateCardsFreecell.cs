@@ -429,7 +429,7 @@ using UnityEngine.Networking;
 
 	void SaveGame() {
 		UISettings.savedGame = "";
-		if (finished) {
+		if (finished || UISettings.startNewGame) {
 			PlayerPrefs.SetString("SavedGame",UISettings.savedGame);
 			PlayerPrefs.Save();
 			return;

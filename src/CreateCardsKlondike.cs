@@ -678,9 +678,9 @@ public class CreateCardsKlondike : MonoBehaviour {
 	
 	void SaveGame(){
 		UISettings.savedGame="";
-		// After a win the stored save is cleared, so the next launch starts a new game instead of
-		// the finished board.
-		if(finished){
+		// After a win, or once the game has ended for a new one (the trial's end, New Game), the stored
+		// save is cleared, so the next launch starts a new game instead of the ended board.
+		if(finished || UISettings.startNewGame){
 			PlayerPrefs.SetString("SavedGame","");
 			PlayerPrefs.Save();
 			return;
@@ -942,7 +942,8 @@ public class CreateCardsKlondike : MonoBehaviour {
 		}
 		if(Input.GetKeyUp ("space") || Input.GetKeyUp (KeyCode.Return)){
 			if(!GameController.animating && !dealing){
-				deal3=true;
+				// The key clicks the stock base, so the deal is recorded for undo as a click is.
+				BasesArray[0].SendMessage("OnMouseUpPR");
 			}
 		}
 		// Dealing is set before the coroutine starts so that a second key press cannot start
@@ -1094,6 +1095,7 @@ public class CreateCardsKlondike : MonoBehaviour {
 				    		// Card2 is parented to card1 and card3 to card2, so only the top of
 				    		// the three can be picked alone.
 				    		card2.card.transform.parent=card1.card.transform;
+				    		card1.card.SendMessage("MakeLast",false);
 							card2.card.SendMessage("MoveCardFalling",new Vector3(card2.card.transform.position.x,card2.card.transform.position.y-0.1f,card2.card.transform.position.z));
 				}
 				if(DeckArray.Count>0){
@@ -1111,6 +1113,7 @@ public class CreateCardsKlondike : MonoBehaviour {
 				   				yield return null;
 				    		}
 				    		card3.card.transform.parent=card2.card.transform;
+				    		card2.card.SendMessage("MakeLast",false);
 							card3.card.SendMessage("MoveCardFalling",new Vector3(card3.card.transform.position.x,card3.card.transform.position.y-0.1f,card3.card.transform.position.z));
 				}
 				}

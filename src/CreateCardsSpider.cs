@@ -706,7 +706,7 @@ public class CreateCardsSpider : MonoBehaviour {
 
     private void SaveGame() {
         UISettings.savedGame = "";
-        if (finished) {
+        if (finished || UISettings.startNewGame) {
             PlayerPrefs.SetString("SavedGame", UISettings.savedGame);
             PlayerPrefs.Save();
         } else {
@@ -886,7 +886,8 @@ public class CreateCardsSpider : MonoBehaviour {
         }
         if (Input.GetKeyUp("space") || Input.GetKeyUp("return")) {
             if (!GameController.animating && !dealing) {
-                deal10 = true;
+                // The key clicks the top stock card, so the deal is recorded for undo as a click is.
+                if (DeckArray.Count > 0) ((CardClass)DeckArray.Peek()).card.SendMessage("OnMouseUpPR");
             }
         }
         if (deal10) {

@@ -346,9 +346,9 @@ public class CreateCardsTripeak : MonoBehaviour {
 
 	void SaveGame(){
 		UISettings.savedGame="";
-		// After a win the stored save is cleared, so the next launch starts a new game instead of
-		// the finished board.
-		if(finished){
+		// After a win, or once the game has ended for a new one (the trial's end, New Game), the stored
+		// save is cleared, so the next launch starts a new game instead of the ended board.
+		if(finished || UISettings.startNewGame){
 			PlayerPrefs.SetString("SavedGame","");
 			PlayerPrefs.Save();
 			return;

@@ -131,6 +131,10 @@ public class KlondikeTests
 
 		Assert.Equal("About", Application.loadedLevelName);
 		Assert.Equal("", PlayerPrefs.GetString("SavedGame"));
+
+		// Quitting from About does not save the ended game for the next start.
+		Harness.Do("quit");
+		Assert.Equal("", PlayerPrefs.GetString("SavedGame"));
 	}
 
 	[Fact]

@@ -117,6 +117,15 @@ namespace UnityEngine
             return amin.x < bmax.x && amax.x > bmin.x && amin.y < bmax.y && amax.y > bmin.y && amin.z < bmax.z && amax.z > bmin.z;
         }
 
+        /// <summary>Whether b lies in the box a's bounds sweep while moving by d.</summary>
+        static bool Swept(Collider a, Vector3 d, Collider b)
+        {
+            a.WorldBounds(out Vector3 amin, out Vector3 amax);
+            b.WorldBounds(out Vector3 bmin, out Vector3 bmax);
+            Vector3 lo = Vector3.Min(amin, amin + d), hi = Vector3.Max(amax, amax + d);
+            return lo.x < bmax.x && hi.x > bmin.x && lo.y < bmax.y && hi.y > bmin.y && lo.z < bmax.z && hi.z > bmin.z;
+        }
+
         internal static void Step(float dt)
         {
             if (dt <= 0) return;
@@ -137,8 +146,11 @@ namespace UnityEngine
             // Moving bodies do not stop one another, and a rising body leaves what it overlaps (Unity
             // pushes them apart), so the win's explosion throws every card at once.
             others = others.Where(o => (o.attachedRigidbody == null || o.attachedRigidbody.isKinematic) && !(total.y > 0 && mine.Any(m => Overlap(m, o)))).ToList();
+            // Only what the body's bounds sweep through in this step can stop it (a broad phase), so a
+            // card falling in the open (e.g. a waste card put below the table) moves in one step.
+            others = others.Where(o => mine.Any(m => Swept(m, total, o))).ToList();
             if (!contacts.TryGetValue(rb, out HashSet<Collider> touching)) contacts[rb] = touching = new HashSet<Collider>();
-            int n = Math.Min(400, Math.Max(1, (int)Math.Ceiling(total.magnitude / subStep)));
+            int n = others.Count == 0 ? 1 : Math.Min(400, Math.Max(1, (int)Math.Ceiling(total.magnitude / subStep)));
             for (int i = 0; i < n; i++)
             {
                 Vector3 prev = rb.transform.position;
