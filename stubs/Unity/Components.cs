@@ -50,20 +50,16 @@ namespace UnityEngine
     public class MeshRenderer : Renderer { }
 
     public enum LightShadows { None, Hard, Soft }
-    public enum LightType { Spot, Directional, Point }
 
     public class Light : Behaviour
     {
         public LightShadows shadows = LightShadows.Soft;
         public float spotAngle = 30;
-        public float intensity = 1;
-        public LightType type = LightType.Spot;
     }
 
     public class Camera : Behaviour
     {
         public float fieldOfView = 60;
-        public float nearClipPlane = 0.3f;
 
         public static Camera main => Engine.LiveObjects().Where(g => !g.IsPrefab && g.activeInHierarchy && g.tag == "MainCamera")
             .Select(g => g.GetComponent<Camera>()).FirstOrDefault(c => c != null && c.enabled);
@@ -120,11 +116,10 @@ namespace UnityEngine
     {
         public AudioClip clip;
         public float pitch = 1, volume = 1;
-        public bool loop, mute;
         float playingUntil = -1;
 
         /// <summary>True while the clip's length (at this pitch) has not yet passed in simulated time.</summary>
-        public bool isPlaying => clip != null && (loop && playingUntil >= 0 || Time.time < playingUntil);
+        public bool isPlaying => clip != null && Time.time < playingUntil;
         public void Play()
         {
             if (clip == null) return;
@@ -202,12 +197,9 @@ namespace UnityEngine
         public static int GetInt(string key, int def = 0) => Values.TryGetValue(key, out object v) && v is int i ? i : def;
         public static float GetFloat(string key, float def = 0) => Values.TryGetValue(key, out object v) && v is float f ? f : def;
         public static string GetString(string key, string def = "") => Values.TryGetValue(key, out object v) && v is string s ? s : def;
-        public static bool HasKey(string key) => Values.ContainsKey(key);
         public static void SetInt(string key, int value) => Values[key] = value;
         public static void SetFloat(string key, float value) => Values[key] = value;
         public static void SetString(string key, string value) => Values[key] = value ?? "";
-        public static void DeleteKey(string key) => Values.Remove(key);
-        public static void DeleteAll() => Values.Clear();
 
         public static void Save()
         {

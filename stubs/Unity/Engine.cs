@@ -17,8 +17,6 @@ namespace UnityEngine
         public static float FrameStep = 1f / 60f;
         /// <summary>Exceptions the scripts threw and the engine logged, as Unity does.</summary>
         public static int ExceptionCount;
-        /// <summary>Hooks for the devices (Player) and the physics/XR stand-ins.</summary>
-        public static event Action BeforePhysics, BeforeUpdate, AfterFrame;
 
         static readonly List<GameObject> objects = new List<GameObject>();
         static readonly List<Coroutine> coroutines = new List<Coroutine>();
@@ -48,7 +46,6 @@ namespace UnityEngine
         }
 
         public static void RegisterScene(string name, Action build) => sceneBuilders[name] = build;
-        public static IEnumerable<string> SceneNames => sceneBuilders.Keys;
 
         /// <summary>Loads a scene now (the start of the program); scripts load at the end of a frame.</summary>
         public static void LoadScene(string name)
@@ -83,7 +80,6 @@ namespace UnityEngine
             PlayerPrefs.Reload();
             Application.quitRequested = false;
             SceneManager.ClearHandlers();
-            BeforePhysics = null; BeforeUpdate = null; AfterFrame = null;
             ExceptionCount = 0;
         }
 
@@ -91,10 +87,8 @@ namespace UnityEngine
         {
             Time.Advance(FrameStep);
             Input.NewFrame();
-            Safe(BeforePhysics);
             Physics.Step(Time.deltaTime);
             XR.Interaction.Toolkit.Interactors.XRBaseInteractor.StepAll();
-            Safe(BeforeUpdate);
             // Scripts made by another's Start start in the same frame, before any Update.
             while (toStart.Count > 0)
             {
@@ -108,7 +102,6 @@ namespace UnityEngine
             StepCoroutines(false);
             foreach (MonoBehaviour mb in Behaviours()) if (mb.started) CallMessage(mb, "LateUpdate");
             StepCoroutines(true);
-            Safe(AfterFrame);
             foreach (var d in toDestroy.Where(d => d.time <= Time.time).ToList())
             {
                 toDestroy.Remove(d);
@@ -139,11 +132,6 @@ namespace UnityEngine
             objects.ToList().Where(g => !g.destroyed && !g.IsPrefab && g.activeInHierarchy)
                 .SelectMany(g => g.components.OfType<MonoBehaviour>().ToList())
                 .Where(mb => !mb.destroyed && mb.enabled);
-
-        static void Safe(Action a)
-        {
-            try { a?.Invoke(); } catch (Exception e) { LogException(e); }
-        }
 
         internal static void LogException(Exception e)
         {
@@ -424,25 +412,21 @@ namespace UnityEngine
     {
         public static float time { get; private set; }
         public static float deltaTime { get; private set; }
-        public static float unscaledDeltaTime { get; private set; }
         public static float timeSinceLevelLoad { get; internal set; }
-        public static float realtimeSinceStartup { get; private set; }
         public static float timeScale = 1f;
         public static int frameCount { get; private set; }
 
         internal static void Advance(float step)
         {
             frameCount++;
-            unscaledDeltaTime = step;
             deltaTime = step * timeScale;
             time += deltaTime;
             timeSinceLevelLoad += deltaTime;
-            realtimeSinceStartup += step;
         }
 
         internal static void Reset()
         {
-            time = 0; deltaTime = 0; unscaledDeltaTime = 0; timeSinceLevelLoad = 0; realtimeSinceStartup = 0;
+            time = 0; deltaTime = 0; timeSinceLevelLoad = 0;
             timeScale = 1; frameCount = 0;
         }
     }
@@ -460,7 +444,6 @@ namespace UnityEngine
         {
             string text = message?.ToString() ?? "Null";
             Console.WriteLine(type == LogType.Log ? text : type + ": " + text);
-            Application.RaiseLog(text, type);
         }
     }
 
@@ -487,9 +470,6 @@ namespace UnityEngine
         public static string loadedLevelName => SceneManager.GetActiveScene().name;
         internal static bool quitRequested;
         public static bool isQuitting => quitRequested;
-        public static event Action<string, string, LogType> logMessageReceived;
-
-        internal static void RaiseLog(string text, LogType type) => logMessageReceived?.Invoke(text, "", type);
 
         public static void LoadLevel(string name) => SceneManager.LoadScene(name);
         public static void OpenURL(string url) => Debug.Log("OpenURL " + url);
@@ -527,7 +507,6 @@ namespace UnityEngine.SceneManagement
         readonly SceneData data;
         internal Scene(string name, bool prefabs) { data = new SceneData { name = name, prefabs = prefabs }; }
         public string name => data?.name ?? "";
-        public bool isLoaded => data != null;
         internal bool IsPrefabScene => data != null && data.prefabs;
         public GameObject[] GetRootGameObjects() => Engine.Roots(this).ToArray();
         public static bool operator ==(Scene a, Scene b) => ReferenceEquals(a.data, b.data);

@@ -6,12 +6,12 @@ using System.Linq;
 
 namespace UnityEngine
 {
-    public enum KeyCode { None, Space, Return, Escape, LeftControl, RightControl, LeftCommand, RightCommand, LeftShift, RightShift, LeftAlt, RightAlt }
+    public enum KeyCode { Space, Return, LeftControl, RightControl, LeftCommand, RightCommand }
     public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
 
     public struct Touch
     {
-        public int fingerId, tapCount;
+        public int tapCount;
         public Vector2 position;
         public TouchPhase phase;
     }
@@ -53,10 +53,6 @@ namespace UnityEngine
                 case KeyCode.RightCommand: return "right cmd";
                 case KeyCode.LeftControl: return "left ctrl";
                 case KeyCode.RightControl: return "right ctrl";
-                case KeyCode.LeftShift: return "left shift";
-                case KeyCode.RightShift: return "right shift";
-                case KeyCode.LeftAlt: return "left alt";
-                case KeyCode.RightAlt: return "right alt";
                 default: return key.ToString().ToLowerInvariant();
             }
         }

@@ -43,7 +43,6 @@ namespace UnityEngine.Networking
 
     public class UnityWebRequestAsyncOperation : AsyncOperation
     {
-        public UnityWebRequest webRequest { get; internal set; }
     }
 
     public class UnityWebRequest : IDisposable
@@ -106,7 +105,7 @@ namespace UnityEngine.Networking
                 }
             }
             isDone = true;
-            return new UnityWebRequestAsyncOperation { webRequest = this, isDone = true };
+            return new UnityWebRequestAsyncOperation { isDone = true };
         }
 
         public void Dispose() { }

@@ -64,8 +64,7 @@ namespace UnityEngine
 
         public static T[] FindObjectsOfType<T>() where T : Object =>
             Engine.LiveObjects().Where(g => !g.IsPrefab && g.activeInHierarchy).SelectMany(g => g.components).OfType<T>().ToArray();
-        public static T FindObjectOfType<T>() where T : Object =>
-            Engine.LiveObjects().Where(g => g.activeInHierarchy).SelectMany(g => g.components).OfType<T>().FirstOrDefault();
+        public static T FindObjectOfType<T>() where T : Object => FindObjectsOfType<T>().FirstOrDefault();
     }
 
     [Flags]
@@ -170,8 +169,6 @@ namespace UnityEngine
         public static GameObject Find(string name) =>
             Engine.LiveObjects().FirstOrDefault(g => !g.IsPrefab && g.name == name && g.activeInHierarchy);
 
-        public bool CompareTag(string t) => tag == t;
-
         internal void MoveToScene(Scene s)
         {
             foreach (GameObject g in SelfAndDescendants(true)) g.ownerScene = s;
@@ -228,7 +225,6 @@ namespace UnityEngine
         public GameObject gameObject { get; internal set; }
         public Transform transform => gameObject.transform;
         public override string name { get => gameObject != null ? gameObject.name : base.name; set { if (gameObject != null) gameObject.name = value; else base.name = value; } }
-        public string tag { get => gameObject.tag; set => gameObject.tag = value; }
         public T GetComponent<T>() => gameObject.GetComponent<T>();
         public Component GetComponent(Type type) => gameObject.GetComponent(type);
         public Component GetComponent(string type) => gameObject.GetComponent(type);
@@ -239,7 +235,6 @@ namespace UnityEngine
         public Component[] GetComponentsInChildren(Type type) => gameObject.GetComponentsInChildren(type);
         public void SendMessage(string methodName) => gameObject.SendMessage(methodName);
         public void SendMessage(string methodName, object value) => gameObject.SendMessage(methodName, value);
-        public bool CompareTag(string t) => gameObject.CompareTag(t);
     }
 
     public class Behaviour : Component
@@ -273,7 +268,6 @@ namespace UnityEngine
         /// <summary>Stops a routine by its enumerator; a fresh enumerator matches no running routine.</summary>
         public void StopCoroutine(IEnumerator routine) => Engine.StopCoroutine(routine);
         public void StopAllCoroutines() => Engine.StopAllCoroutines(this);
-        public static void print(object message) => Debug.Log(message);
     }
 
     public class Transform : Component, IEnumerable
@@ -359,7 +353,6 @@ namespace UnityEngine
             Vector3 s = lossyScale;
             return new Vector3(Div(l.x, s.x), Div(l.y, s.y), Div(l.z, s.z));
         }
-        public Vector3 TransformDirection(Vector3 d) => rotation * d;
 
         public void Rotate(float x, float y, float z) => localRotation = localRot * Quaternion.Euler(x, y, z);
         public void Rotate(Vector3 euler) => Rotate(euler.x, euler.y, euler.z);
@@ -375,14 +368,9 @@ namespace UnityEngine
 
     public class ScriptableObject : Object
     {
-        public static T CreateInstance<T>() where T : ScriptableObject, new() => new T();
     }
 
     [AttributeUsage(AttributeTargets.Field)] public class HeaderAttribute : Attribute { public HeaderAttribute(string header) { } }
-    [AttributeUsage(AttributeTargets.Field)] public class TooltipAttribute : Attribute { public TooltipAttribute(string tooltip) { } }
-    [AttributeUsage(AttributeTargets.Field)] public class SerializeField : Attribute { }
-    [AttributeUsage(AttributeTargets.Field)] public class HideInInspector : Attribute { }
-    [AttributeUsage(AttributeTargets.Field)] public class RangeAttribute : Attribute { public RangeAttribute(float min, float max) { } }
     [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
     public class RequireComponent : Attribute
     {

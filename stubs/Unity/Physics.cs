@@ -11,7 +11,6 @@ namespace UnityEngine
 {
     [Flags]
     public enum RigidbodyConstraints { None = 0, FreezePositionX = 2, FreezePositionY = 4, FreezePositionZ = 8, FreezeRotation = 112, FreezeAll = 126 }
-    public enum ForceMode { Force, Acceleration, Impulse, VelocityChange }
 
     public class Rigidbody : Component
     {
@@ -28,18 +27,8 @@ namespace UnityEngine
             set { kinematic = value; if (value) Physics.ForgetContacts(this); }
         }
         public Vector3 velocity { get => linearVelocity; set => linearVelocity = value; }
-        public Vector3 position { get => transform.position; set => transform.position = value; }
 
         public void WakeUp() { }
-        public void Sleep() { linearVelocity = Vector3.zero; }
-        public void AddForce(Vector3 force) => AddForce(force, ForceMode.Force);
-        public void AddForce(Vector3 force, ForceMode mode)
-        {
-            if (kinematic) return;
-            float step = mode == ForceMode.Force || mode == ForceMode.Acceleration ? Physics.fixedStep : 1;
-            float m = mode == ForceMode.Force || mode == ForceMode.Impulse ? mass : 1;
-            linearVelocity += force * step / m;
-        }
 
         /// <summary>A push away from the point (lowered by upwardsModifier), fading to nothing at the radius.</summary>
         public void AddExplosionForce(float force, Vector3 explosionPosition, float explosionRadius, float upwardsModifier)
@@ -49,7 +38,8 @@ namespace UnityEngine
             float dist = (transform.position - explosionPosition).magnitude;
             if (explosionRadius > 0 && dist > explosionRadius) return;
             float scale = explosionRadius > 0 ? 1 - dist / explosionRadius : 1;
-            AddForce(d.normalized * force * scale);
+            // A force acts over one physics step.
+            if (!kinematic) linearVelocity += d.normalized * force * scale * Physics.fixedStep / mass;
         }
     }
 

@@ -31,12 +31,9 @@ namespace UnityEngine.Events
 
 namespace UnityEngine
 {
-    public enum RenderMode { ScreenSpaceOverlay, ScreenSpaceCamera, WorldSpace }
-
     public class Canvas : Behaviour
     {
         public Camera worldCamera;
-        public RenderMode renderMode = RenderMode.WorldSpace;
     }
 
     public class RectTransform : Component
@@ -109,7 +106,6 @@ namespace UnityEngine.UI
     {
         public string text = "";
         public Font font;
-        public int fontSize = 14;
     }
 
     public class RawImage : Graphic
