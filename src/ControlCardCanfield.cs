@@ -227,7 +227,7 @@ public class ControlCardCanfield : MonoBehaviour
             // is blocked while dealing, dragging or after the game is finished.
             if (!CreateCardsCanfield.finished && Application.loadedLevelName == "Game" && !grabbing && !CreateCardsCanfield.dealing)
             {
-                if (CameraControl.doubletap || Input.GetKeyUp("u") || (Input.GetKeyUp("z") && (Input.GetKey("left cmd") || Input.GetKey("right cmd"))))
+                if (CameraControl.doubletap || Input.GetKeyUp("u") || (Input.GetKeyUp("z") && (Input.GetKey("left cmd") || Input.GetKey("right cmd") || Input.GetKey("left ctrl") || Input.GetKey("right ctrl"))))
                 {
                     StartCoroutine(UndoMove());
                 }

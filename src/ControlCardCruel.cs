@@ -179,7 +179,7 @@ public class ControlCardCruel : MonoBehaviour
 			}
 			if(!CreateCardsCruel.finished && Application.loadedLevelName == "Game" && !grabbing && !CreateCardsCruel.dealing)
 			{
-				if((CameraControl.doubletap || Input.GetKeyUp("u") || (Input.GetKeyUp("z") && (Input.GetKey("left cmd") || Input.GetKey("right cmd")))))
+				if((CameraControl.doubletap || Input.GetKeyUp("u") || (Input.GetKeyUp("z") && (Input.GetKey("left cmd") || Input.GetKey("right cmd") || Input.GetKey("left ctrl") || Input.GetKey("right ctrl")))))
 				{
 					StartCoroutine(UndoMove());
 				}

@@ -159,7 +159,7 @@ public class ControlCardFreecell : MonoBehaviour {
 			// Each card runs this check, so one undo key press pops one saved state from every
 			// card.
 			if(CreateCardsFreecell.finished==false && Application.loadedLevelName == "Game" && !grabbing){
-				if(CameraControl.doubletap ||Input.GetKeyUp("u")||(Input.GetKeyUp("z") && (Input.GetKey("left cmd") || Input.GetKey("right cmd")))){
+				if(CameraControl.doubletap ||Input.GetKeyUp("u")||(Input.GetKeyUp("z") && (Input.GetKey("left cmd") || Input.GetKey("right cmd") || Input.GetKey("left ctrl") || Input.GetKey("right ctrl")))){
 					StartCoroutine(UndoMove ());
 				}
 			}

@@ -173,7 +173,7 @@ public class ControlCardKlondike : MonoBehaviour {
             }
 
             if (CreateCardsKlondike.finished == false && Application.loadedLevelName == "Game" && grabbing == false && CreateCardsKlondike.dealing == false) {
-                if (CameraControl.doubletap == true || Input.GetKeyUp("u") || ((Input.GetKeyUp("z")) && (Input.GetKey("left cmd") || Input.GetKey("right cmd")))) {
+                if (CameraControl.doubletap == true || Input.GetKeyUp("u") || ((Input.GetKeyUp("z")) && (Input.GetKey("left cmd") || Input.GetKey("right cmd") || Input.GetKey("left ctrl") || Input.GetKey("right ctrl")))) {
                     StartCoroutine(UndoMove());
                 }
             }

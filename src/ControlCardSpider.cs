@@ -206,7 +206,7 @@ public class ControlCardSpider : MonoBehaviour
 
 			if(!CreateCardsSpider.finished && Application.loadedLevelName == "Game" && !grabbing && !CreateCardsSpider.dealing)
 			{
-				if(CameraControl.doubletap || Input.GetKeyUp("u") || (Input.GetKeyUp("z") && (Input.GetKey("left cmd") || Input.GetKey("right cmd"))))
+				if(CameraControl.doubletap || Input.GetKeyUp("u") || (Input.GetKeyUp("z") && (Input.GetKey("left cmd") || Input.GetKey("right cmd") || Input.GetKey("left ctrl") || Input.GetKey("right ctrl"))))
 				{
 					StartCoroutine(UndoMove());
 				}

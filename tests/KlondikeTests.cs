@@ -106,6 +106,21 @@ public class KlondikeTests
 	}
 
 	[Fact]
+	public void CtrlZUndoesADrawWholeAndAnotherModifierChangesNothing()
+	{
+		Harness.StartToGame();
+		string dealt = Piles();
+		Draw();
+		string drawn = Piles();
+		Harness.Do("key z left_alt\nwait 1");
+		Assert.Equal(drawn, Piles());
+		Harness.Do("key z left_ctrl\nwait 1");
+		Assert.Equal(dealt, Piles());
+		Draw();
+		Assert.Equal(drawn, Piles());
+	}
+
+	[Fact]
 	public void QuittingSavesTheTableAndTheNextStartRestoresIt()
 	{
 		Harness.StartToGame();
