@@ -7,6 +7,7 @@
 set -e
 root=$(cd "$(dirname "$0")" && pwd)
 dotnet build "$root/Player/Player.csproj" -v q -nologo >&2
+unset SOLITAIRE_SERVER
 if [ "${OFFLINE:-0}" != 1 ]; then
   dotnet build "$root/stubs/Server/Server.csproj" -v q -nologo >&2
   port=${SOLITAIRE_PORT:-8931}

@@ -500,7 +500,7 @@ public class PlayIntroSound : MonoBehaviour{
 		//Button New Version
 		if(checkDownload){
 			if(appStore==AppStore.Web && publmayorversion!=mayorversion){
-				buttonDownload.GetComponentInChildren<Text>().text=LanguageManager.GetText("Download New Version");
+				buttonDownload.GetComponentInChildren<Text>(true).text=LanguageManager.GetText("Download New Version");
 				buttonDownload.gameObject.SetActive(true);
 			}else{
 				buttonDownload.gameObject.SetActive(false);

@@ -136,6 +136,17 @@ public class ServerTests : IClassFixture<ServerTests.Server>
 	}
 
 	[Fact]
+	public void ANewerPublishedMajorVersionShowsTheIntrosDownloadButton()
+	{
+		string published = Path.Combine(server.Data, "mayorversion.txt");
+		File.WriteAllText(published, "21");
+		try { StartOnline(commands: "wait 3"); }
+		finally { File.Delete(published); }
+		Assert.Contains("Canvas/Download/Label: " + LanguageManager.GetText("Download New Version"), Harness.Do("texts"));
+		Assert.Equal(0, Engine.ExceptionCount);
+	}
+
+	[Fact]
 	public void AStoredEmailWithAKeyTheGameDoesNotAcceptLeavesItLocked()
 	{
 		Harness.NewRun();

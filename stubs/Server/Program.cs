@@ -117,8 +117,15 @@ public static class Program
                 // Always refuses: an empty answer reads as "not registered".
                 return Answer(response, 200, "");
 
+            case "/Solitaire/downloads/version.txt":
+            case "/Solitaire/downloads/mayorversion.txt":
+            {
+                // Published only when a file of that name is in the data folder.
+                string file = Path.Combine(dataDir, Path.GetFileName(path));
+                return File.Exists(file) ? Answer(response, 200, File.ReadAllText(file)) : Answer(response, 404, "");
+            }
+
             default:
-                // Version files are not published; nothing else is served.
                 return Answer(response, 404, "");
         }
     }
