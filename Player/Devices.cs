@@ -9,8 +9,8 @@ using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
 /// <summary>
-/// The devices' part: typed commands stand in for the VR controllers, the hands, the keyboard and
-/// UI clicks, and for a look at the table. One command a line; see README.md.
+/// The devices' part: typed commands stand in for the VR controllers, the hands, the keyboard, a
+/// gamepad and UI clicks, and for a look at the table and the view. One command a line; see README.md.
 /// </summary>
 public static class Devices
 {
@@ -32,6 +32,10 @@ public static class Devices
 				break;
 			case "scroll":
 				Input.QueueAxis("Mouse ScrollWheel", F(w[1]));
+				Engine.Frame();
+				break;
+			case "axis":
+				Input.HoldAxis(w[1].Replace('_', ' '), F(w[2]));
 				Engine.Frame();
 				break;
 			case "ray":
@@ -76,6 +80,9 @@ public static class Devices
 				break;
 			case "texts":
 				output(Texts());
+				break;
+			case "view":
+				output(View());
 				break;
 			case "quit":
 				Engine.Quit();
@@ -167,11 +174,43 @@ public static class Devices
 	{
 		StringBuilder sb = new StringBuilder("texts (" + Application.loadedLevelName + ")\n");
 		foreach (Text t in UnityEngine.Object.FindObjectsOfType<Text>().Where(t => t.isActiveAndEnabled && t.text != ""))
-			sb.Append(Path(t.transform)).Append(": ").Append(t.text.Replace("\n", "\n    ")).Append('\n');
+			sb.Append(Path(t.transform)).Append(t.font ? " [font " + t.font.name + "]" : "").Append(": ").Append(t.text.Replace("\n", "\n    ")).Append('\n');
 		foreach (RawImage r in UnityEngine.Object.FindObjectsOfType<RawImage>().Where(r => r.isActiveAndEnabled && r.texture))
 			sb.Append(Path(r.transform)).Append(": [picture ").Append(r.texture.name).Append("]\n");
 		return sb.ToString();
 	}
 
 	static string Path(Transform t) => t.parent ? Path(t.parent) + "/" + t.name : t.name;
+
+	/// <summary>
+	/// What the screen shows: the main camera, the table shown, the lights, and the card set's
+	/// materials (in the Game one card's back and face and a base; in Settings the set on show).
+	/// </summary>
+	public static string View()
+	{
+		StringBuilder sb = new StringBuilder("view (" + Application.loadedLevelName + ")\n");
+		Camera cam = Camera.main;
+		sb.Append(cam ? string.Format(CultureInfo.InvariantCulture, "camera at {0} rotation {1} field of view {2:0.##}",
+			V(cam.transform.position), V(cam.transform.eulerAngles), cam.fieldOfView) : "camera none").Append('\n');
+		GameObject table = UnityEngine.Object.FindObjectsOfType<Renderer>().Select(r => r.gameObject).FirstOrDefault(g => g.name.StartsWith("Table"));
+		sb.Append("table ").Append(table ? table.name + " scale " + V(table.transform.localScale) : "none").Append('\n');
+		foreach (Light l in UnityEngine.Object.FindObjectsOfType<Light>())
+			sb.AppendFormat(CultureInfo.InvariantCulture, "light {0} rotation {1} spot angle {2:0.##} shadows {3}\n",
+				l.name, V(l.transform.eulerAngles), l.spotAngle, l.shadows);
+		if (Application.loadedLevelName == "Game")
+		{
+			Type create = typeof(GameController).Assembly.GetType("CreateCards" + UISettings.gameNames[UISettings.selectedGame]);
+			var cards = create.GetField("CardsArray").GetValue(null) as List<CardClass>;
+			var bases = create.GetField("BasesArray")?.GetValue(null) as List<GameObject>;
+			Material[] card = cards?.FirstOrDefault(c => c != null && c.card)?.card.GetComponent<Renderer>().sharedMaterials;
+			if (card != null) sb.Append("card back ").Append(card[0].name).Append(", face ").Append(card[1].name).Append('\n');
+			GameObject pile = bases?.FirstOrDefault(b => b);
+			if (pile) sb.Append("base ").Append(pile.GetComponent<Renderer>().sharedMaterial?.name).Append('\n');
+		}
+		foreach (Renderer r in UnityEngine.Object.FindObjectsOfType<Renderer>().Where(r => r.name.StartsWith("Cards")))
+			sb.Append("cards ").Append(r.name).Append(": ").Append(r.sharedMaterial?.name).Append('\n');
+		return sb.ToString();
+	}
+
+	static string V(Vector3 v) => string.Format(CultureInfo.InvariantCulture, "({0:0.00;-0.00;0.00}, {1:0.00;-0.00;0.00}, {2:0.00;-0.00;0.00})", v.x, v.y, v.z);
 }

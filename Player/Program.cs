@@ -15,6 +15,8 @@ public static class Program
 		CultureInfo.DefaultThreadCurrentCulture = CultureInfo.InvariantCulture;
 		CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
 		Scenes.RegisterAll();
+		// A gamepad plugged in before the start (UNITY_JOYSTICK names it), listed when InputManager wakes.
+		if (Environment.GetEnvironmentVariable("UNITY_JOYSTICK") is string pad && pad != "") Input.joystickNames = new[] { pad };
 		Engine.LoadScene("Intro");
 		TextReader input = args.Length > 0 ? new StreamReader(args[0]) : Console.In;
 		string line;

@@ -76,6 +76,9 @@ namespace UnityEngine
             queuedAxes.Add((2, axis, 0));
         }
 
+        /// <summary>Device side: the axis reads this value from the next frame on, until set again (a gamepad's stick or trigger).</summary>
+        public static void HoldAxis(string axis, float value) => queuedAxes.Add((1, axis, value));
+
         internal static void NewFrame()
         {
             down.Clear(); up.Clear();
