@@ -1042,7 +1042,7 @@ public class CreateCardsCanfield : MonoBehaviour {
                 }
             }
         }
-        if (prevlevel != Application.loadedLevelName && Application.loadedLevelName == "Game")
+        if (prevlevel != Application.loadedLevelName && Application.loadedLevelName == "Game" && !UISettings.startNewGame)
         {
             for (int i = 0; i < 52; i++)
             {

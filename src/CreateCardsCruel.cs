@@ -623,7 +623,7 @@ public class CreateCardsCruel : MonoBehaviour {
             }
         }
 
-        if (prevlevel != Application.loadedLevelName && Application.loadedLevelName == "Game")
+        if (prevlevel != Application.loadedLevelName && Application.loadedLevelName == "Game" && !UISettings.startNewGame)
         {
             for (int i = 0; i < 52; i++)
             {

@@ -507,6 +507,7 @@ using UnityEngine.Networking;
 			for (i = 0; i < 16; i++) if (BasesArray[i]) BasesArray[i].SetActive(false);
 		}
 		if (prevlevel != Application.loadedLevelName && Application.loadedLevelName == "Game") { 	//reactivate cards and bases
+			if (UISettings.startNewGame) return;	//a new game replaces this object
 			for (i = 0; i < 52; i++) CardsArray[i].card.SetActive(true);
 			for (i = 0; i < 16; i++) BasesArray[i].SetActive(true);
 			Start();

@@ -839,8 +839,8 @@ public class CreateCardsKlondike : MonoBehaviour {
 				}
 		}
 		// Returning to the Game scene shows them again and reruns Start to reapply the chosen card
-		// set.
-		if(prevlevel!=Application.loadedLevelName && Application.loadedLevelName=="Game"){
+		// set, unless a new game is replacing this object.
+		if(prevlevel!=Application.loadedLevelName && Application.loadedLevelName=="Game" && !UISettings.startNewGame){
 				for(int i=0;i<52;i++){
 						CardsArray[i].card.SetActive(true);
 				}

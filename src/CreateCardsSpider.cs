@@ -807,6 +807,7 @@ public class CreateCardsSpider : MonoBehaviour {
             }
         }
         if (prevlevel != Application.loadedLevelName && Application.loadedLevelName == "Game") {
+            if (UISettings.startNewGame) { return; }  // a new game replaces this object
             
             for (w = 0; w < 104; w++) {
                 CardsArray[w].card.SetActive(true);

@@ -147,6 +147,25 @@ public class ServerTests : IClassFixture<ServerTests.Server>
 	}
 
 	[Fact]
+	public void FinishableSwitchedOnDuringATripeakGamePlaysTheRegisteredDeal()
+	{
+		Harness.NewRun();
+		PlayerPrefs.SetInt("Level", 5);
+		PlayerPrefs.Save();
+		Harness.StartToGame(keepFiles: true);
+		string table = Harness.Do("table");
+		Harness.Do("quit");
+		File.WriteAllText(Path.Combine(server.Data, "finishable-Tripeak.txt"), PlayerPrefs.GetString("SavedGame"));
+
+		Harness.NewRun(seed: 2);
+		PlayerPrefs.SetInt("Level", 5);
+		PlayerPrefs.Save();
+		StartOnline(keepFiles: true, seed: 2, commands: "wait 9\nclick Settings\nwait 2\ntoggle on Finishable\nwait 1\nclick Game\nwait 5");
+		Assert.Equal(table, Harness.Do("table"));
+		Assert.Equal(0, Engine.ExceptionCount);
+	}
+
+	[Fact]
 	public void AStoredEmailWithAKeyTheGameDoesNotAcceptLeavesItLocked()
 	{
 		Harness.NewRun();
