@@ -104,14 +104,8 @@ public class ServerTests : IClassFixture<ServerTests.Server>
 		Assert.Contains("event=Load Scene", Assert.Single(Log("/analytics/addevent.php")));
 	}
 
-	[Theory]
-	[InlineData(0, "Klondike")]
-	[InlineData(1, "Freecell")]
-	[InlineData(2, "Spider")]
-	[InlineData(3, "Cruel")]
-	[InlineData(4, "Canfield")]
-	[InlineData(5, "Tripeak")]
-	public void WithFinishableOnANewGameDealsTheRegisteredDeal(int level, string variant)
+	/// <summary>Plays a seed-1 game of the variant to its table, quits, and registers the saved game as its finishable deal.</summary>
+	string RegisterADeal(int level, string variant)
 	{
 		Harness.NewRun();
 		PlayerPrefs.SetInt("Level", level);
@@ -124,7 +118,19 @@ public class ServerTests : IClassFixture<ServerTests.Server>
 			FormUrlEncodedContent form = new FormUrlEncodedContent(new Dictionary<string, string> { ["game"] = variant, ["finishable"] = PlayerPrefs.GetString("SavedGame") });
 			Assert.True(client.Send(new HttpRequestMessage(HttpMethod.Post, server.Url + "/Solitaire/registerFinishable.php") { Content = form }).IsSuccessStatusCode);
 		}
+		return table;
+	}
 
+	[Theory]
+	[InlineData(0, "Klondike")]
+	[InlineData(1, "Freecell")]
+	[InlineData(2, "Spider")]
+	[InlineData(3, "Cruel")]
+	[InlineData(4, "Canfield")]
+	[InlineData(5, "Tripeak")]
+	public void WithFinishableOnANewGameDealsTheRegisteredDeal(int level, string variant)
+	{
+		string table = RegisterADeal(level, variant);
 		Harness.NewRun(seed: 2);
 		PlayerPrefs.SetInt("Level", level);
 		PlayerPrefs.SetInt("Finishable", 1);
@@ -149,14 +155,7 @@ public class ServerTests : IClassFixture<ServerTests.Server>
 	[Fact]
 	public void FinishableSwitchedOnDuringATripeakGamePlaysTheRegisteredDeal()
 	{
-		Harness.NewRun();
-		PlayerPrefs.SetInt("Level", 5);
-		PlayerPrefs.Save();
-		Harness.StartToGame(keepFiles: true);
-		string table = Harness.Do("table");
-		Harness.Do("quit");
-		File.WriteAllText(Path.Combine(server.Data, "finishable-Tripeak.txt"), PlayerPrefs.GetString("SavedGame"));
-
+		string table = RegisterADeal(5, "Tripeak");
 		Harness.NewRun(seed: 2);
 		PlayerPrefs.SetInt("Level", 5);
 		PlayerPrefs.Save();
