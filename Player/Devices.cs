@@ -126,9 +126,7 @@ public static class Devices
 	public static string Table()
 	{
 		string variant = UISettings.gameNames[UISettings.selectedGame];
-		Type create = typeof(GameController).Assembly.GetType("CreateCards" + variant);
-		var cards = create.GetField("CardsArray").GetValue(null) as List<CardClass>;
-		var bases = create.GetField("BasesArray")?.GetValue(null) as List<GameObject>;
+		var (cards, bases) = Dealt(variant);
 		StringBuilder sb = new StringBuilder(variant + " table (" + Application.loadedLevelName + ")\n");
 		if (cards == null) return sb.Append("no cards\n").ToString();
 		for (int i = 0; i < cards.Count; i++)
@@ -144,6 +142,13 @@ public static class Devices
 				Field<bool>(control, "thelast") ? " last" : "");
 		}
 		return sb.ToString();
+	}
+
+	/// <summary>The variant's cards and bases as its CreateCards class holds them.</summary>
+	static (List<CardClass> cards, List<GameObject> bases) Dealt(string variant)
+	{
+		Type create = typeof(GameController).Assembly.GetType("CreateCards" + variant);
+		return (create.GetField("CardsArray").GetValue(null) as List<CardClass>, create.GetField("BasesArray")?.GetValue(null) as List<GameObject>);
 	}
 
 	static string Rank(int n) => n >= 1 && n <= 13 ? "A23456789TJQK"[n - 1].ToString() : n.ToString();
@@ -199,9 +204,7 @@ public static class Devices
 				l.name, V(l.transform.eulerAngles), l.spotAngle, l.shadows);
 		if (Application.loadedLevelName == "Game")
 		{
-			Type create = typeof(GameController).Assembly.GetType("CreateCards" + UISettings.gameNames[UISettings.selectedGame]);
-			var cards = create.GetField("CardsArray").GetValue(null) as List<CardClass>;
-			var bases = create.GetField("BasesArray")?.GetValue(null) as List<GameObject>;
+			var (cards, bases) = Dealt(UISettings.gameNames[UISettings.selectedGame]);
 			Material[] card = cards?.FirstOrDefault(c => c != null && c.card)?.card.GetComponent<Renderer>().sharedMaterials;
 			if (card != null) sb.Append("card back ").Append(card[0].name).Append(", face ").Append(card[1].name).Append('\n');
 			GameObject pile = bases?.FirstOrDefault(b => b);
