@@ -223,9 +223,9 @@ public class Analytiks : MonoBehaviour
 			theplatform = "Android";
 		}
 
-        // The date and time fields below are cut from fixed positions in the culture-formatted
-        // DateTime text: date at 0..9 and time at 11..18.
-        logDate = System.DateTime.Now.ToString ();
+        // The date and time fields below are cut from fixed positions in the invariant-culture
+        // DateTime text (MM/dd/yyyy HH:mm:ss): date at 0..9 and time at 11..18.
+        logDate = System.DateTime.Now.ToString (System.Globalization.CultureInfo.InvariantCulture);
         string withat = (System.DateTime.Now - System.DateTime.UtcNow).ToString();
         timeZone = withat.PadRight(9, '.').Substring(0, 9);
 		if (timeZone[8].ToString() == ".") {
@@ -281,7 +281,8 @@ public class Analytiks : MonoBehaviour
                     SystemInfo.deviceUniqueIdentifier + "|" +
 					UIAbout.appStore + "|";
 
-                System.IO.File.WriteAllText(filename, currentMemory);
+                // Appended, so an event queued while this post was pending is kept.
+                System.IO.File.AppendAllText(filename, (File.Exists(filename) ? "\n" : "") + currentMemory);
             }
 			
 			logPost.Dispose();

@@ -58,7 +58,7 @@ public class CameraControl : MonoBehaviour
 			distance -= 20 * Time.deltaTime;
 		}
 		
-		if(Input.GetKey("c")) {
+		if(Input.GetKeyUp("c")) {
 			StartCoroutine(AnimateCenter());
 		}
 		
@@ -105,10 +105,10 @@ public class CameraControl : MonoBehaviour
 			{
 				prevdistance = 0;
 			} else if(!cardgrabbed && Input.touchCount == 2){
-				// Pinch distance is sampled only on frames where a touch begins, and prevdistance
-				// resets to 0 when no fingers are down. The first sample therefore only sets the
-				// baseline.
-				if(Input.GetTouch(0).phase == TouchPhase.Began || Input.GetTouch(1).phase == TouchPhase.Began) {
+				// Pinch distance is sampled on every frame where a finger begins, moves or lifts, and
+				// prevdistance resets to 0 when no fingers are down. The first sample therefore only
+				// sets the baseline.
+				if(Input.GetTouch(0).phase != TouchPhase.Stationary || Input.GetTouch(1).phase != TouchPhase.Stationary) {
 					Vector2 touch0 = Input.GetTouch(0).position;
 					Vector2 touch1 = Input.GetTouch(1).position;
 					float touchdistance = (touch0 - touch1).magnitude;

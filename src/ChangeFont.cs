@@ -6,6 +6,7 @@ public class ChangeFont : MonoBehaviour {
     public Font arabicFont;
     public Font hindiFont;
     private Text myText;
+    private Font defaultFont;
     private int prevLang;
 
     // Use this for initialization
@@ -13,6 +14,7 @@ public class ChangeFont : MonoBehaviour {
         // Must run after the Text component exists on this object, since myText is read from it.
         prevLang = UISettings.defaultLanguage;
         myText = gameObject.GetComponent<Text>();
+        defaultFont = myText.font;
         UpdateFont();
     }
 	
@@ -26,6 +28,7 @@ public class ChangeFont : MonoBehaviour {
     }
 
     void UpdateFont() {
+        myText.font = defaultFont;
         if (UISettings.defaultLanguage == 10) //Arabic
         {
             myText.font = arabicFont;

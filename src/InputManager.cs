@@ -112,9 +112,9 @@ public class InputManager : MonoBehaviour {
 		if (axisName == "RX") return Input.GetAxis(rightStickX);
 		if (axisName == "RY") return -Input.GetAxis(rightStickY);
 
-		// LT and RT read the right stick axes rather than leftTrigger or rightTrigger.
-		if (axisName == "LT") return Input.GetAxis(rightStickX);
-		if (axisName == "RT") return Input.GetAxis(rightStickY);
+		// LT and RT read leftTrigger and rightTrigger; digital triggers have no axis and read 0.
+		if (axisName == "LT" && analogTriggers) return Input.GetAxis(leftTrigger);
+		if (axisName == "RT" && analogTriggers) return Input.GetAxis(rightTrigger);
 
 		return 0f;
 	}
@@ -213,9 +213,8 @@ public class InputManager : MonoBehaviour {
 			if (buttonName == "SRB") return (temp < -0.7);
 		}
 		else {
-			// These trigger buttons use GetButton, so they report every held frame.
-			if (buttonName == "SLB") return Input.GetButton(leftBottom);
-			if (buttonName == "SRB") return Input.GetButton(rightBottom);
+			if (buttonName == "SLB") return Input.GetButtonDown(leftBottom);
+			if (buttonName == "SRB") return Input.GetButtonDown(rightBottom);
 		}
 		
 		if (buttonName == "L3") return Input.GetButtonDown(leftStickPush);
@@ -266,9 +265,8 @@ public class InputManager : MonoBehaviour {
 			if (buttonName == "SRB") return (temp > -0.7);
 		}
 		else {
-			// These trigger buttons report held state, not release.
-			if (buttonName == "SLB") return Input.GetButton(leftBottom);
-			if (buttonName == "SRB") return Input.GetButton(rightBottom);
+			if (buttonName == "SLB") return Input.GetButtonUp(leftBottom);
+			if (buttonName == "SRB") return Input.GetButtonUp(rightBottom);
 		}
 		
 		if (buttonName == "L3") return Input.GetButtonUp(leftStickPush);

@@ -513,13 +513,13 @@ public class PlayIntroSound : MonoBehaviour{
 	public void OnClickButtonDownload(){			
 			Debug.Log("Donwload...");
 			if(Application.platform==RuntimePlatform.OSXPlayer){//Mac
-				Application.OpenURL("https://www.gamemaker.example/MacJong/downloads/MacOSX/MacJong.zip");
+				Application.OpenURL("https://www.gamemaker.example/" + gameNameURL + "/downloads/MacOSX/" + gameNameZIP + ".zip");
 			}
 			if(Application.platform==RuntimePlatform.WindowsPlayer){//windows
-				Application.OpenURL("https://www.gamemaker.example/MacJong/downloads/Windows/MacJong.zip");
+				Application.OpenURL("https://www.gamemaker.example/" + gameNameURL + "/downloads/Windows/" + gameNameZIP + ".zip");
 			}
 			if(Application.platform==RuntimePlatform.LinuxPlayer){//linux
-				Application.OpenURL("https://www.gamemaker.example/MacJong/downloads/Linux/MacJong.zip");
+				Application.OpenURL("https://www.gamemaker.example/" + gameNameURL + "/downloads/Linux/" + gameNameZIP + ".zip");
 			}
 	}//
 	

@@ -33,6 +33,7 @@ public class UINavigation : MonoBehaviour
 	int showsign;
 	public Text tempMessage;
 	bool activating;
+	bool quitting;
 
 	void Start() 
 	{
@@ -83,7 +84,7 @@ public class UINavigation : MonoBehaviour
 		else if (sceneName=="Game") 
 		{
 			// User did not interact
-			Texture2D image = new Texture2D(512, 512, TextureFormat.RGB24, false);
+			Texture2D image = new Texture2D(Screen.width, Screen.height, TextureFormat.RGB24, false);
 			image.ReadPixels(new Rect(0, 0, Screen.width, Screen.height), 0, 0);
 			image.Apply();
 
@@ -308,11 +309,16 @@ public class UINavigation : MonoBehaviour
 	}
 
 	/// <summary>
-	/// The quit is cancelled so the analytics event can be started and settings saved;
-	/// SavePrefs(true) then calls Application.Quit itself.
+	/// The first quit is cancelled so the analytics event can be started and settings saved;
+	/// SavePrefs(true) then calls Application.Quit itself, and that quit goes through.
 	/// </summary>
 	void OnApplicationQuit()
     {
+		if(quitting)
+		{
+			return;
+		}
+		quitting = true;
         Application.CancelQuit();
 		StartCoroutine(Analytiks.LogEvent("Quit Game"));
 		SavePrefs(true);

@@ -323,22 +323,22 @@ public class UISettings : MonoBehaviour
 		
 		if(Application.platform == RuntimePlatform.OSXPlayer)
 		{
-			Application.OpenURL("https://www.cardgames.example/Solitaire/downloads/MacOSX/MacJong.zip");
+			Application.OpenURL("https://www.cardgames.example/Solitaire/downloads/MacOSX/" + PlayIntroSound.gameNameZIP + ".zip");
 		}
 		
 		if(Application.platform == RuntimePlatform.WindowsPlayer)
 		{
-			Application.OpenURL("https://www.cardgames.example/Solitaire/downloads/Windows/MacJong.zip");
+			Application.OpenURL("https://www.cardgames.example/Solitaire/downloads/Windows/" + PlayIntroSound.gameNameZIP + ".zip");
 		}
 		
 		if(Application.platform == RuntimePlatform.WindowsEditor)
 		{
-			Application.OpenURL("https://www.cardgames.example/Solitaire/downloads/Windows/MacJong.zip");
+			Application.OpenURL("https://www.cardgames.example/Solitaire/downloads/Windows/" + PlayIntroSound.gameNameZIP + ".zip");
 		}
 		
 		if(Application.platform == RuntimePlatform.LinuxPlayer)
 		{
-			Application.OpenURL("https://www.cardgames.example/Solitaire/downloads/Linux/MacJong.zip");
+			Application.OpenURL("https://www.cardgames.example/Solitaire/downloads/Linux/" + PlayIntroSound.gameNameZIP + ".zip");
 		}
 	}
 	

@@ -9,19 +9,23 @@ public class XRDebugSlider : Slider
 {
     public override void OnPointerDown(PointerEventData eventData)
     {
-        // Valid presses are also not passed to the base class, so clicking the slider does not
-        // change its value.
+        // Valid presses are passed to the base class, which sets the value where the slider is
+        // pressed.
         if (!IsEventValid(eventData, "PointerDown"))
         {
             eventData.Use();
             return;
         }
+        base.OnPointerDown(eventData);
     }
 
     public override void OnDrag(PointerEventData eventData)
     {
-        // The result is ignored and the base is not called, so dragging never moves the value.
-        IsEventValid(eventData, "Drag");
+        // Only valid drags reach the base class, which moves the value with the pointer.
+        if (IsEventValid(eventData, "Drag"))
+        {
+            base.OnDrag(eventData);
+        }
     }
 
     public override void OnPointerUp(PointerEventData eventData)

@@ -51,8 +51,13 @@ public class quabeTixCheckout : MonoBehaviour
 
             SetOrderWindowHeader(theader);
             SetOrderWindowButton(tbuttonTitle);
-            // If BuyItem has not run yet, this passes the default empty order values.
-            checkout.Buy(tname, tprice, tquantity, tonComplete);
+            // The order is replayed only once BuyItem has set one, and its new window is placed as
+            // BuyItem places it.
+            if (tname != null)
+            {
+                checkout.Buy(tname, tprice, tquantity, tonComplete);
+                StartCoroutine(SetCanvasCamera());
+            }
         }
         prevPaypalProcessor = ToggleProcessors.paypalProcessor;
     }

@@ -56,7 +56,9 @@ public class CheckoutTests : IDisposable
         paypal.isOn = true;
         paypal.GetComponent<ToggleProcessors>().OnUpdate();
         Engine.Frame();
+        Engine.Frame();
 
+        Assert.Equal(Camera.main, GameObject.Find("NetCheckout Window(Clone)").GetComponent<Canvas>().worldCamera);
         Assert.Equal(2, bought.Count);
         Order replayed = bought[1].order;
         Assert.StartsWith("paypal-", replayed.id);

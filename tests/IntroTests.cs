@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.IO;
 using UnityEngine;
 using Xunit;
@@ -39,8 +40,13 @@ public class IntroTests
 		Assert.Contains("|Intro|Start Game|", events[0]);
 		Assert.Contains("|Game|Load Scene|", events[1]);
 
-		Harness.Do("quit");
-		Assert.Contains("|Quit Game|", File.ReadAllText(queue));
+		// The quit goes through, and a culture writing dates its own way still queues MM/dd/yyyy|HH:mm:ss.
+		CultureInfo culture = CultureInfo.CurrentCulture;
+		CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+		try { Harness.Do("quit"); }
+		finally { CultureInfo.CurrentCulture = culture; }
+		Assert.True(Application.isQuitting);
+		Assert.Matches(@"\|\d\d/\d\d/\d{4}\|\d\d:\d\d:\d\d\|[^|]*\|Game\|Quit Game\|", File.ReadAllText(queue));
 	}
 
 	[Fact]
@@ -53,7 +59,22 @@ public class IntroTests
 		Input.joystickNames = new[] { "XBOX 360 For Windows" };
 		Assert.True(InputManager.SetPad());
 		Input.QueueKeyPress(InputManager.butA);
+		Input.HoldAxis("3rd axis", 0.8f);
 		Engine.Frame();
 		Assert.True(InputManager.GetButton("A", 1));
+		Assert.Equal(0.8f, InputManager.GetAxis("LT", 1));
+
+		// A pad with digital triggers: the lower shoulder button is down once and up on its release.
+		Input.joystickNames = new[] { "PLAYSTATION(R)3 Controller" };
+		InputManager.SetPad();
+		Input.QueueKeyPress(InputManager.leftBottom);
+		bool[] down = new bool[3], up = new bool[3];
+		for (int i = 0; i < 3; i++)
+		{
+			Engine.Frame();
+			(down[i], up[i]) = (InputManager.GetButtonDown("SLB", 1), InputManager.GetButtonUp("SLB", 1));
+		}
+		Assert.Equal(new[] { true, false, false }, down);
+		Assert.Equal(new[] { false, false, true }, up);
 	}
 }

@@ -182,4 +182,19 @@ public class KlondikeTests
 		Harness.Do("click Undo\nwait 1");
 		Assert.Equal(was, top.transform.parent);
 	}
+
+	[Fact]
+	public void TwoFingersMovingApartZoomTheCameraIn()
+	{
+		Harness.StartToGame();
+		PlayIntroSound.mobile = true;
+		CameraControl camera = Camera.main.GetComponent<CameraControl>();
+		float distance = camera.distance;
+		Touch Finger(float x, TouchPhase phase) => new Touch { position = new Vector2(x, 100), phase = phase };
+		Input.touches = new[] { Finger(100, TouchPhase.Began), Finger(200, TouchPhase.Began) };
+		Engine.Frame();
+		Input.touches = new[] { Finger(70, TouchPhase.Moved), Finger(230, TouchPhase.Moved) };
+		Engine.Frame();
+		Assert.Equal(distance - 3, camera.distance, 3);
+	}
 }

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Text.RegularExpressions;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 
@@ -26,6 +27,12 @@ public class SceneTests
 	public void ChoosingAVariantAndAnOptionInSettingsDealsANewGameOfIt()
 	{
 		OpenSettings();
+		// The sounds slider (XRDebugSlider) follows a pointer that presses and drags it at a screen point.
+		GameObject sounds = GameObject.Find("Sounds Volume");
+		EventSystem.Send(sounds, "down", new PointerEventData { position = new Vector2(50, 10) });
+		Assert.Equal(0.75f, UISettings.volumeFX, 3);
+		EventSystem.Send(sounds, "drag", new PointerEventData { position = new Vector2(-50, 10) });
+		Assert.Equal(0.25f, UISettings.volumeFX, 3);
 		Harness.Do("click Spider\nwait 0.2\nclick Two Suits\nslider 0.3 Sounds Volume\nslider 0.8 Music Volume\nclick Game\nwait 3");
 
 		Assert.Equal("Game", Application.loadedLevelName);

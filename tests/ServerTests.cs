@@ -149,6 +149,12 @@ public class ServerTests : IClassFixture<ServerTests.Server>
 		try { StartOnline(commands: "wait 3"); }
 		finally { File.Delete(published); }
 		Assert.Contains("Canvas/Download/Label: " + LanguageManager.GetText("Download New Version"), Harness.Do("texts"));
+		TextWriter console = Console.Out;
+		StringWriter log = new StringWriter();
+		Console.SetOut(log);
+		try { Harness.Do("click Download"); }
+		finally { Console.SetOut(console); }
+		Assert.Contains("OpenURL https://www.gamemaker.example/Solitaire/downloads/Linux/Solitaire.zip", log.ToString());
 		Assert.Equal(0, Engine.ExceptionCount);
 	}
 

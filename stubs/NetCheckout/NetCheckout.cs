@@ -19,7 +19,7 @@ namespace NetCheckout
     /// </summary>
     public class Checkout
     {
-        /// <summary>The one window on screen; opening an order replaces it.</summary>
+        /// <summary>The one window on screen; opening an order replaces it (the old one hides at once).</summary>
         static GameObject window;
         static GameObject template;
 
@@ -43,7 +43,7 @@ namespace NetCheckout
                 return;
             }
             Order order = client.OpenOrder(name, price, quantity);
-            if (window != null) Object.Destroy(window);
+            if (window != null) { window.SetActive(false); Object.Destroy(window); }
             window = Object.Instantiate(Template());
             OrderWindowView view = window.GetComponent<OrderWindowView>();
             view.config = MessageConfig;

@@ -121,11 +121,22 @@ namespace UnityEngine
             for (int i = 0; i < frames && !Application.quitRequested; i++) Frame();
         }
 
-        /// <summary>Ends the run as Unity does when the player quits: OnApplicationQuit on every script.</summary>
+        /// <summary>
+        /// Ends the run as Unity does when the player quits: OnApplicationQuit on every script. A quit
+        /// cancelled there (CancelQuit) keeps the player running, unless Quit asks again, which calls
+        /// them all again; a player still asking after ten rounds never quits.
+        /// </summary>
         public static void Quit()
         {
-            foreach (MonoBehaviour mb in Behaviours()) CallMessage(mb, "OnApplicationQuit");
-            PlayerPrefs.Save();
+            for (int round = 0; round < 10; round++)
+            {
+                Application.quitRequested = true;
+                Application.quitCancelled = false;
+                foreach (MonoBehaviour mb in Behaviours()) CallMessage(mb, "OnApplicationQuit");
+                PlayerPrefs.Save();
+                if (!Application.quitCancelled || !Application.quitRequested) return;
+            }
+            Application.quitRequested = false;
         }
 
         static IEnumerable<MonoBehaviour> Behaviours() =>
@@ -468,13 +479,13 @@ namespace UnityEngine
         public static string dataPath => System.IO.Path.Combine(AppContext.BaseDirectory, "Data");
         public static string streamingAssetsPath => System.IO.Path.Combine(AppContext.BaseDirectory, "StreamingAssets");
         public static string loadedLevelName => SceneManager.GetActiveScene().name;
-        internal static bool quitRequested;
+        internal static bool quitRequested, quitCancelled;
         public static bool isQuitting => quitRequested;
 
         public static void LoadLevel(string name) => SceneManager.LoadScene(name);
         public static void OpenURL(string url) => Debug.Log("OpenURL " + url);
         public static void Quit() => quitRequested = true;
-        public static void CancelQuit() => quitRequested = false;
+        public static void CancelQuit() { quitRequested = false; quitCancelled = true; }
 
         static SystemLanguage FromLang(string lang)
         {

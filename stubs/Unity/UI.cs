@@ -195,7 +195,20 @@ namespace UnityEngine.UI
             }
         }
 
-        public virtual void OnDrag(PointerEventData eventData) { }
+        /// <summary>
+        /// A press or drag moves the value to the pointer's screen point along the slider's width,
+        /// as Unity's does on a screen-space canvas (the slider's position in pixels).
+        /// </summary>
+        public override void OnPointerDown(PointerEventData eventData) => UpdateDrag(eventData);
+        public virtual void OnDrag(PointerEventData eventData) => UpdateDrag(eventData);
+
+        void UpdateDrag(PointerEventData eventData)
+        {
+            RectTransform r = GetComponent<RectTransform>();
+            if (!interactable || r == null) return;
+            float x = transform.InverseTransformPoint(new Vector3(eventData.position.x, eventData.position.y, transform.position.z)).x;
+            value = Mathf.Lerp(minValue, maxValue, Mathf.InverseLerp(r.rect.xMin, r.rect.xMax, x));
+        }
     }
 
     public class Scrollbar : Selectable
