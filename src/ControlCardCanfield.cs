@@ -123,6 +123,7 @@ public class ControlCardCanfield : MonoBehaviour
                 if (thelast && !thebase && !helper)
                 {
                     GetComponent<Renderer>().materials[1].color = Color.white;
+                    if (theplace == transform) placeable = false;
                 }
             }
 
@@ -158,6 +159,7 @@ public class ControlCardCanfield : MonoBehaviour
                 {
                     GetComponent<Renderer>().materials[0].color = Color.white;
                     GetComponent<Renderer>().materials[1].color = Color.white;
+                    if (theplace == transform) placeable = false;
                 }
             }
 

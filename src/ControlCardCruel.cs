@@ -135,6 +135,7 @@ public class ControlCardCruel : MonoBehaviour
 				else
 				{
 					GetComponent<Renderer>().materials[1].color = Color.white;
+					if(theplace == transform) placeable = false;
 				}
 			}
 			
@@ -165,6 +166,7 @@ public class ControlCardCruel : MonoBehaviour
 				{
 					GetComponent<Renderer>().materials[0].color = Color.white;	
 					GetComponent<Renderer>().materials[1].color = Color.white;	
+					if(theplace == transform) placeable = false;
 				}
 			}
 			// thelast is recomputed every frame from the child count, so values restored by undo

@@ -97,6 +97,7 @@ public class ControlCardFreecell : MonoBehaviour {
 					secondarybaseplace=false;
 				}else{
 					GetComponent<Renderer> ().materials [1].color = Color.white;
+					if (theplace==transform) placeable=false;
 				}
 			}
 			if (thebase) {
@@ -124,6 +125,7 @@ public class ControlCardFreecell : MonoBehaviour {
 				}else{
 					GetComponent<Renderer> ().materials [0].color = Color.white;
 					GetComponent<Renderer> ().materials [1].color = Color.white;
+					if (theplace==transform) placeable=false;
 				}
 			}
 			

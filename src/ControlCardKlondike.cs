@@ -120,6 +120,7 @@ public class ControlCardKlondike : MonoBehaviour {
                 }
                 else {
                     GetComponent<Renderer>().materials[1].color = Color.white;
+                    if (theplace == transform) placeable = false;
                 }
             }
 
@@ -147,6 +148,7 @@ public class ControlCardKlondike : MonoBehaviour {
                 else {
                     GetComponent<Renderer>().materials[0].color = Color.white;
                     GetComponent<Renderer>().materials[1].color = Color.white;
+                    if (theplace == transform) placeable = false;
                 }
             }
             // bypasslast stops this during the frame of an undo when the card has been detached

@@ -140,6 +140,7 @@ public class ControlCardSpider : MonoBehaviour
 				else
 				{
 					GetComponent<Renderer>().materials[1].color = Color.white;
+					if(theplace == transform) placeable = false;
 				}
 			}
 
@@ -164,6 +165,7 @@ public class ControlCardSpider : MonoBehaviour
 				{
 					GetComponent<Renderer>().materials[0].color = Color.white;
 					GetComponent<Renderer>().materials[1].color = Color.white;
+					if(theplace == transform) placeable = false;
 				}
 			}
 

@@ -125,6 +125,7 @@ public class ControlCardTripeak : MonoBehaviour
 				else
 				{
 					GetComponent<Renderer>().materials[1].color = Color.white;
+					if (theplace == transform) placeable = false;
 				}
 			}
 			

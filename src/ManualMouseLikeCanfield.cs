@@ -63,8 +63,9 @@ public class ManualMouseLikeCanfield : MonoBehaviour
 
         Vector3 hit;
         bool got = ComputeInteractorPlaneHit(grabbingInteractor, dragPlaneY, out hit);
-        // Keeping the offset stops the card jumping its centre onto the ray hit at grab time.
-        targetPosition = hit + grabOffset;
+        // Keeping the offset stops the card jumping its centre onto the ray hit at grab time; a ray
+        // that no longer meets the plane (level or pointing up) leaves the card where it is.
+        targetPosition = got ? hit + grabOffset : transform.position;
 
         if (lockToOriginalY)
         {
@@ -99,6 +100,8 @@ public class ManualMouseLikeCanfield : MonoBehaviour
                 StartCoroutine(controlCard.OnMouseUpVR());
             }
         }
+        prevInputLeft = leftValue;
+        prevInputRight = rightValue;
     }
 
     void OnSimpleSelectEntered(SelectEnterEventArgs args)

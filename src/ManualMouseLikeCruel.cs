@@ -61,7 +61,8 @@ public class ManualMouseLikeCruel : MonoBehaviour
         // 跟随手柄移动
         Vector3 hit;
         bool got = ComputeInteractorPlaneHit(grabbingInteractor, dragPlaneY, out hit);
-        targetPosition = hit + grabOffset; // 加上抓取偏移，防止牌转移到手上
+        // A ray that no longer meets the plane (level or pointing up) leaves the card where it is.
+        targetPosition = got ? hit + grabOffset : transform.position; // 加上抓取偏移，防止牌转移到手上
 
         if (lockToOriginalY)
         {
@@ -96,6 +97,8 @@ public class ManualMouseLikeCruel : MonoBehaviour
                 StartCoroutine(controlCard.OnMouseUpVR());
             }
         }
+        prevInputLeft = leftValue;
+        prevInputRight = rightValue;
     }
 
     void OnSimpleSelectEntered(SelectEnterEventArgs args)

@@ -67,8 +67,9 @@ public class ManualMouseLikeGrabKlondike : MonoBehaviour
             return;
 
         // 逻辑更新目标位置
-        ComputeInteractorPlaneHit(grabbingInteractor, dragPlaneY, out Vector3 hit);
-        targetPosition = hit + grabOffset;
+        bool got = ComputeInteractorPlaneHit(grabbingInteractor, dragPlaneY, out Vector3 hit);
+        // A ray that no longer meets the plane (level or pointing up) leaves the card where it is.
+        targetPosition = got ? hit + grabOffset : transform.position;
         if (lockToOriginalY)
             targetPosition.y = dragPlaneY;
 
@@ -102,6 +103,8 @@ public class ManualMouseLikeGrabKlondike : MonoBehaviour
                 StartCoroutine(controlCard.OnMouseUpVR());
             }
         }
+        prevInputLeft = leftButtonInputValue;
+        prevInputRight = rightButtonInputValue;
     }
 
     // 当交互器开始选择该交互对象时被调用

@@ -104,6 +104,8 @@ public class ManualMouseLikeTripeak : MonoBehaviour
             grabbingInteractor = null;
             if (controlCard != null) StartCoroutine(controlCard.OnMouseUpVR());
         }
+        prevInputLeft = inputLeft;
+        prevInputRight = inputRight;
     }
 
     // When grabbed,

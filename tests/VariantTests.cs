@@ -33,6 +33,18 @@ public class VariantTests
 		Harness.Do("ray right " + P(Vector3.Scale(to.transform.position, new Vector3(1, 0, 1)) + Vector3.up) + " 1\nwait 0.5\ntrigger right 0\nwait 2");
 	}
 
+	/// <summary>Held over a target, then over empty table with the ray raised above the horizon, the card
+	/// stays where the ray left the table and goes back when let go.</summary>
+	static void Astray(Component c, Component over)
+	{
+		Transform from = c.transform.parent;
+		Press(c);
+		Harness.Do("ray right " + P(Vector3.Scale(over.transform.position, new Vector3(1, 0, 1)) + Vector3.up) + " 1\nwait 0.5\nray right 20 1 5 1\nwait 0.5\nray right 20 10 12\nwait 0.5");
+		Assert.InRange((c.transform.position - new Vector3(20, 1, 5)).magnitude, 0, 1);
+		Harness.Do("trigger right 0\nwait 2");
+		Assert.Same(from, c.transform.parent);
+	}
+
 	/// <summary>The fingertip touches the card's near edge, slides it over the target and lifts.</summary>
 	static void Touch(Component from, Component to)
 	{
@@ -65,6 +77,8 @@ public class VariantTests
 		var (a, b) = Pair(tops, (x, y) => x.mynumber == y.mynumber - 1 && x.mycolor != y.mycolor);
 		var (c, d) = Pair(tops, (x, y) => x != a && x != b && x.mynumber != y.mynumber - 1);
 		Transform from = a.transform.parent;
+		Astray(a, b);
+		Astray(a, CreateCardsFreecell.BasesArray[4].transform);
 		Touch(a, b);
 		Assert.True(On(a, b));
 		Drag(c, d);
@@ -112,6 +126,7 @@ public class VariantTests
 		var tops = cards.Where(k => k.thelast && k.playing).ToList();
 		var (a, b) = Pair(tops, (x, y) => x.mynumber == y.mynumber - 1);
 		var (c, d) = Pair(tops, (x, y) => x != a && x != b && y != b && x.mynumber != y.mynumber - 1);
+		Astray(a, b);
 		Drag(a, b);
 		Assert.True(On(a, b));
 		Drag(c, d);
@@ -178,6 +193,7 @@ public class VariantTests
 		Transform from = a.transform.parent;
 		Drag(c, d);
 		Assert.False(On(c, d));
+		Astray(a, b);
 		Drag(a, b);
 		Assert.True(On(a, b));
 		Harness.Do("click Undo\nwait 2");
@@ -230,6 +246,7 @@ public class VariantTests
 		Assert.Equal(3, CreateCardsCanfield.movescounter);
 		Harness.Do("key z left_cmd\nwait 2");
 		Assert.Same(from, a.transform.parent);
+		Astray(a, b);
 		RestoredThenTrialEnds(typeof(CreateCardsCanfield), cards.IndexOf(a));
 	}
 
