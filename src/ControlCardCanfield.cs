@@ -53,6 +53,7 @@ public class ControlCardCanfield : MonoBehaviour
     private bool bypasslast = false;
     private bool droping = false;
     public static bool checklenght = false;
+    static int checkcount;
 
     public static GameObject lastreserve;
 
@@ -753,12 +754,13 @@ public class ControlCardCanfield : MonoBehaviour
     IEnumerator DelayedCheck()
     {
         // checklenght stays true for 3 s: the game check is requested after 1 s, and the tidy and
-        // refill passes run for the whole window.
+        // refill passes run for the whole window; only the latest drop's check closes it.
         checklenght = true;
+        int mycheck = ++checkcount;
         yield return new WaitForSeconds(1f);
         CreateCardsCanfield.checkgame = true;
         yield return new WaitForSeconds(2f);
-        checklenght = false;
+        if (mycheck == checkcount) checklenght = false;
     }
 
     /// <summary>

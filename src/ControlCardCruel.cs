@@ -71,6 +71,7 @@ public class ControlCardCruel : MonoBehaviour
 	bool droping;
 	
 	public static bool checklenght;
+	static int checkcount;
 	public static bool undoing;
 	
 	UnityEngine.XR.Interaction.Toolkit.Interactables.XRSimpleInteractable xRSimple;
@@ -663,11 +664,13 @@ public class ControlCardCruel : MonoBehaviour
 	IEnumerator DelayedCheck() 
 	{
 		checklenght = true;
+		int mycheck = ++checkcount;
 		yield return new WaitForSeconds(1.0f);
 		CreateCardsCruel.checkgame = true;
 		yield return new WaitForSeconds(2.0f);
 		
-		checklenght = false;
+		// Only the latest drop's check closes the window, so an earlier one cannot cut it short.
+		if(mycheck == checkcount) checklenght = false;
 	}
 	
 	void OnCollisionEnter() 

@@ -41,6 +41,7 @@ public class ControlCardFreecell : MonoBehaviour {
 	public static Transform lastclicked = null;
 	private bool bypasslast = false, droping = false;
 	public static bool checklenght = false;
+	static int checkcount;
 	public static int dragcount = 0;
 	private UnityEngine.XR.Interaction.Toolkit.Interactables.XRSimpleInteractable xRSimple;
 
@@ -458,6 +459,7 @@ public class ControlCardFreecell : MonoBehaviour {
 	IEnumerator DelayedCheck(){
 		//Lenght check and control
 		checklenght = true;
+		int mycheck = ++checkcount;
 		//Update counter
 		CreateCardsFreecell.movescounter=CreateCardsFreecell.movescounter+1;
 		CreateCardsFreecell.elasticCounter++;
@@ -466,8 +468,8 @@ public class ControlCardFreecell : MonoBehaviour {
 		yield return new WaitForSeconds (1.0f);
 		CreateCardsFreecell.checkgame=true;
 		yield return new WaitForSeconds (2.0f);
-		//Lenght check and control
-		checklenght = false;
+		//Lenght check and control; only the latest drop's check closes the window
+		if (mycheck == checkcount) checklenght = false;
 	}
 	
 	void OnCollisionEnter (Collision collisionInfo){

@@ -59,6 +59,7 @@ public class ControlCardKlondike : MonoBehaviour {
     bool bypasslast;
     private bool droping;
     public static bool checklenght;
+    static int checkcount;
     XRSimpleInteractable xRSimple;
 
     void Start() {
@@ -618,11 +619,13 @@ public class ControlCardKlondike : MonoBehaviour {
     /// </summary>
     IEnumerator DelayedCheck() {
         checklenght = true;
+        int mycheck = ++checkcount;
         CreateCardsKlondike.movescounter++;
         yield return new WaitForSeconds(1.0f);
         CreateCardsKlondike.checkgame = true;
         yield return new WaitForSeconds(2.0f);
-        checklenght = false;
+        // Only the latest drop's check closes the window, so an earlier one cannot cut it short.
+        if (mycheck == checkcount) checklenght = false;
     }
 
     void OnCollisionEnter(Collision collisionInfo) {

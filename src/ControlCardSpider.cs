@@ -64,6 +64,7 @@ public class ControlCardSpider : MonoBehaviour
 	private bool droping = false;
 	
 	public static bool checklenght = false; 
+	static int checkcount;
 	public static int dragcount = 0;
 	public static bool undoing;
 	
@@ -682,6 +683,7 @@ public class ControlCardSpider : MonoBehaviour
 	IEnumerator DelayedCheck()
 	{
 		checklenght = true;
+		int mycheck = ++checkcount;
 		CreateCardsSpider.movescounter++;
 
 		yield return new WaitForSeconds(1f);
@@ -689,7 +691,8 @@ public class ControlCardSpider : MonoBehaviour
 		CreateCardsSpider.checkgame = true;
 
 		yield return new WaitForSeconds(2f);
-		checklenght = false;
+		// Only the latest drop's check closes the window, so an earlier one cannot cut it short.
+		if(mycheck == checkcount) checklenght = false;
 	}
 
 	void OnCollisionEnter(Collision collisionInfo)
