@@ -71,6 +71,7 @@ public class ControlCardCruel : MonoBehaviour
 	bool droping;
 	
 	public static bool checklenght;
+	static int checkcount;
 	public static bool undoing;
 	
 	UnityEngine.XR.Interaction.Toolkit.Interactables.XRSimpleInteractable xRSimple;
@@ -135,6 +136,7 @@ public class ControlCardCruel : MonoBehaviour
 				else
 				{
 					GetComponent<Renderer>().materials[1].color = Color.white;
+					if(theplace == transform) placeable = false;
 				}
 			}
 			
@@ -165,6 +167,7 @@ public class ControlCardCruel : MonoBehaviour
 				{
 					GetComponent<Renderer>().materials[0].color = Color.white;	
 					GetComponent<Renderer>().materials[1].color = Color.white;	
+					if(theplace == transform) placeable = false;
 				}
 			}
 			// thelast is recomputed every frame from the child count, so values restored by undo
@@ -661,11 +664,13 @@ public class ControlCardCruel : MonoBehaviour
 	IEnumerator DelayedCheck() 
 	{
 		checklenght = true;
+		int mycheck = ++checkcount;
 		yield return new WaitForSeconds(1.0f);
 		CreateCardsCruel.checkgame = true;
 		yield return new WaitForSeconds(2.0f);
 		
-		checklenght = false;
+		// Only the latest drop's check closes the window, so an earlier one cannot cut it short.
+		if(mycheck == checkcount) checklenght = false;
 	}
 	
 	void OnCollisionEnter() 

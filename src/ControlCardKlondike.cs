@@ -59,6 +59,7 @@ public class ControlCardKlondike : MonoBehaviour {
     bool bypasslast;
     private bool droping;
     public static bool checklenght;
+    static int checkcount;
     XRSimpleInteractable xRSimple;
 
     void Start() {
@@ -120,6 +121,7 @@ public class ControlCardKlondike : MonoBehaviour {
                 }
                 else {
                     GetComponent<Renderer>().materials[1].color = Color.white;
+                    if (theplace == transform) placeable = false;
                 }
             }
 
@@ -147,6 +149,7 @@ public class ControlCardKlondike : MonoBehaviour {
                 else {
                     GetComponent<Renderer>().materials[0].color = Color.white;
                     GetComponent<Renderer>().materials[1].color = Color.white;
+                    if (theplace == transform) placeable = false;
                 }
             }
             // bypasslast stops this during the frame of an undo when the card has been detached
@@ -616,11 +619,13 @@ public class ControlCardKlondike : MonoBehaviour {
     /// </summary>
     IEnumerator DelayedCheck() {
         checklenght = true;
+        int mycheck = ++checkcount;
         CreateCardsKlondike.movescounter++;
         yield return new WaitForSeconds(1.0f);
         CreateCardsKlondike.checkgame = true;
         yield return new WaitForSeconds(2.0f);
-        checklenght = false;
+        // Only the latest drop's check closes the window, so an earlier one cannot cut it short.
+        if (mycheck == checkcount) checklenght = false;
     }
 
     void OnCollisionEnter(Collision collisionInfo) {

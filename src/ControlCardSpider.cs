@@ -64,6 +64,7 @@ public class ControlCardSpider : MonoBehaviour
 	private bool droping = false;
 	
 	public static bool checklenght = false; 
+	static int checkcount;
 	public static int dragcount = 0;
 	public static bool undoing;
 	
@@ -140,6 +141,7 @@ public class ControlCardSpider : MonoBehaviour
 				else
 				{
 					GetComponent<Renderer>().materials[1].color = Color.white;
+					if(theplace == transform) placeable = false;
 				}
 			}
 
@@ -164,6 +166,7 @@ public class ControlCardSpider : MonoBehaviour
 				{
 					GetComponent<Renderer>().materials[0].color = Color.white;
 					GetComponent<Renderer>().materials[1].color = Color.white;
+					if(theplace == transform) placeable = false;
 				}
 			}
 
@@ -680,6 +683,7 @@ public class ControlCardSpider : MonoBehaviour
 	IEnumerator DelayedCheck()
 	{
 		checklenght = true;
+		int mycheck = ++checkcount;
 		CreateCardsSpider.movescounter++;
 
 		yield return new WaitForSeconds(1f);
@@ -687,7 +691,8 @@ public class ControlCardSpider : MonoBehaviour
 		CreateCardsSpider.checkgame = true;
 
 		yield return new WaitForSeconds(2f);
-		checklenght = false;
+		// Only the latest drop's check closes the window, so an earlier one cannot cut it short.
+		if(mycheck == checkcount) checklenght = false;
 	}
 
 	void OnCollisionEnter(Collision collisionInfo)
