@@ -337,7 +337,7 @@ public class CreateCardsCanfield : MonoBehaviour {
                 }
                 else
                 {
-                    for (int j = 0; j < 100; j++)
+                    for (int j = 0; j < 1000; j++)
                     {
                         int rnd = UnityEngine.Random.Range(0, 52);
                         CardClass card = CardsArray[rnd];
@@ -928,7 +928,7 @@ public class CreateCardsCanfield : MonoBehaviour {
                 tempnumber = i;
             }
         }
-        tempstring += tempnumber + "|";
+        tempstring += tempnumber.ToString(CultureInfo.InvariantCulture) + "|";
 
         tempnumber = -1;
         for (int i = 0; i < 52; i++)
@@ -938,7 +938,7 @@ public class CreateCardsCanfield : MonoBehaviour {
                 tempnumber = i;
             }
         }
-        tempstring += tempnumber + "|";
+        tempstring += tempnumber.ToString(CultureInfo.InvariantCulture) + "|";
 
         tempnumber = -1;
         for (int i = 0; i < 52; i++)
@@ -948,7 +948,7 @@ public class CreateCardsCanfield : MonoBehaviour {
                 tempnumber = i;
             }
         }
-        tempstring += tempnumber + "|";
+        tempstring += tempnumber.ToString(CultureInfo.InvariantCulture) + "|";
 
         tempstring += "D" + DeckArray.Count + "|";
         for (int j = DeckArray.Count - 1; j > -1; j--)
@@ -1587,6 +1587,17 @@ public class CreateCardsCanfield : MonoBehaviour {
         if (www2.result != UnityWebRequest.Result.Success)
         {
             Debug.Log("Error:" + www2.error);
+            UISettings.finishable = false;
+            // The cards and bases made for the fetched deal give way to those of a random one.
+            for (int i = 0; i < 52; i++)
+            {
+                Destroy(CardsArray[i].card);
+            }
+            for (int i = 0; i < 5; i++)
+            {
+                Destroy(BasesArray[i]);
+            }
+            Start();
         }
         else
         {

@@ -3,6 +3,7 @@ using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
 using System;
+using System.Globalization;
 
 [System.Serializable]
 
@@ -216,7 +217,7 @@ public class CreateCardsCruel : MonoBehaviour {
                 else
                 {
                     //Mix the Cards
-                    for (i = 0; i < 100; i++)
+                    for (i = 0; i < 1000; i++)
                     {
                         int RandomCard = UnityEngine.Random.Range(0, 52);
                         CardClass TempCard = CardsArray[RandomCard];
@@ -368,12 +369,12 @@ public class CreateCardsCruel : MonoBehaviour {
                 thecard.playing = ParseBool(thetemp[6]);
                 thecard.helper = ParseBool(thetemp[7]);
                 CardsArray[i].card.layer = int.Parse(thetemp[8]);
-                CardsArray[i].card.transform.position = new Vector3(float.Parse(thetemp[9]), CardsArray[i].card.transform.position.y, CardsArray[i].card.transform.position.z);
-                CardsArray[i].card.transform.position = new Vector3(CardsArray[i].card.transform.position.x, float.Parse(thetemp[10]), CardsArray[i].card.transform.position.z);
-                CardsArray[i].card.transform.position = new Vector3(CardsArray[i].card.transform.position.x, CardsArray[i].card.transform.position.y, float.Parse(thetemp[11]));
-                CardsArray[i].card.transform.eulerAngles = new Vector3(float.Parse(thetemp[12]), CardsArray[i].card.transform.eulerAngles.y, CardsArray[i].card.transform.eulerAngles.z);
-                CardsArray[i].card.transform.eulerAngles = new Vector3(CardsArray[i].card.transform.eulerAngles.x, float.Parse(thetemp[13]), CardsArray[i].card.transform.eulerAngles.z);
-                CardsArray[i].card.transform.eulerAngles = new Vector3(CardsArray[i].card.transform.eulerAngles.x, CardsArray[i].card.transform.eulerAngles.y, float.Parse(thetemp[14]));
+                CardsArray[i].card.transform.position = new Vector3(float.Parse(thetemp[9], CultureInfo.InvariantCulture), CardsArray[i].card.transform.position.y, CardsArray[i].card.transform.position.z);
+                CardsArray[i].card.transform.position = new Vector3(CardsArray[i].card.transform.position.x, float.Parse(thetemp[10], CultureInfo.InvariantCulture), CardsArray[i].card.transform.position.z);
+                CardsArray[i].card.transform.position = new Vector3(CardsArray[i].card.transform.position.x, CardsArray[i].card.transform.position.y, float.Parse(thetemp[11], CultureInfo.InvariantCulture));
+                CardsArray[i].card.transform.eulerAngles = new Vector3(float.Parse(thetemp[12], CultureInfo.InvariantCulture), CardsArray[i].card.transform.eulerAngles.y, CardsArray[i].card.transform.eulerAngles.z);
+                CardsArray[i].card.transform.eulerAngles = new Vector3(CardsArray[i].card.transform.eulerAngles.x, float.Parse(thetemp[13], CultureInfo.InvariantCulture), CardsArray[i].card.transform.eulerAngles.z);
+                CardsArray[i].card.transform.eulerAngles = new Vector3(CardsArray[i].card.transform.eulerAngles.x, CardsArray[i].card.transform.eulerAngles.y, float.Parse(thetemp[14], CultureInfo.InvariantCulture));
                 if (matnumber == 1) { CardsArray[i].card.GetComponent<Renderer>().materials = new Material[] { cardsinfo.Backs[0], cardsinfo.Materials1[(CardsArray[i].suite - 1) * 13 + (CardsArray[i].number - 1)] }; }
                 if (matnumber == 2) { CardsArray[i].card.GetComponent<Renderer>().materials = new Material[] { cardsinfo.Backs[1], cardsinfo.Materials2[(CardsArray[i].suite - 1) * 13 + (CardsArray[i].number - 1)] }; }
                 if (matnumber == 3) { CardsArray[i].card.GetComponent<Renderer>().materials = new Material[] { cardsinfo.Backs[2], cardsinfo.Materials3[(CardsArray[i].suite - 1) * 13 + (CardsArray[i].number - 1)] }; }
@@ -461,12 +462,12 @@ public class CreateCardsCruel : MonoBehaviour {
             tempstring += BoolChar(thecard.playing) + ",";
             tempstring += "" + BoolChar(thecard.helper) + ",";
             tempstring += CardsArray[i].card.layer + ",";
-            tempstring += RoundTwo(CardsArray[i].card.transform.position.x) + ",";
-            tempstring += RoundTwo(CardsArray[i].card.transform.position.y) + ",";
-            tempstring += RoundTwo(CardsArray[i].card.transform.position.z) + ",";
-            tempstring += RoundTwo(CardsArray[i].card.transform.eulerAngles.x) + ",";
-            tempstring += RoundTwo(CardsArray[i].card.transform.eulerAngles.y) + ",";
-            tempstring += RoundTwo(CardsArray[i].card.transform.eulerAngles.z) + ",";
+            tempstring += RoundTwo(CardsArray[i].card.transform.position.x).ToString(CultureInfo.InvariantCulture) + ",";
+            tempstring += RoundTwo(CardsArray[i].card.transform.position.y).ToString(CultureInfo.InvariantCulture) + ",";
+            tempstring += RoundTwo(CardsArray[i].card.transform.position.z).ToString(CultureInfo.InvariantCulture) + ",";
+            tempstring += RoundTwo(CardsArray[i].card.transform.eulerAngles.x).ToString(CultureInfo.InvariantCulture) + ",";
+            tempstring += RoundTwo(CardsArray[i].card.transform.eulerAngles.y).ToString(CultureInfo.InvariantCulture) + ",";
+            tempstring += RoundTwo(CardsArray[i].card.transform.eulerAngles.z).ToString(CultureInfo.InvariantCulture) + ",";
             string tempparent = "N";
             for (int j = 0; j < 5; j++)
             {
@@ -1028,6 +1029,11 @@ public class CreateCardsCruel : MonoBehaviour {
         if (www.result != UnityWebRequest.Result.Success)
         {
             Debug.Log("Error:" + www.error);
+            UISettings.finishable = false;
+            // The cards and bases made for the fetched deal give way to those of a random one.
+            for (int i = 0; i < 52; i++) { Destroy(CardsArray[i].card); }
+            for (int i = 0; i < 5; i++) { Destroy(BasesArray[i]); }
+            Start();
         }
         else
         {

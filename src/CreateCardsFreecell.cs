@@ -2,6 +2,7 @@ using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
 using System;
+using System.Globalization;
 using Unity.Services.Core;
 using Unity.Services.Core.Environments;
 using UnityEngine.Networking;
@@ -362,32 +363,32 @@ using UnityEngine.Networking;
 				controlscript.helper = ParseBool(cardproperties[5]);
 				CardsArray[i].card.layer = int.Parse(cardproperties[6]);
 
-				float newx = float.Parse(cardproperties[7]);
+				float newx = float.Parse(cardproperties[7], CultureInfo.InvariantCulture);
 				Vector3 newpos = CardsArray[i].card.transform.position;
 				newpos.x = newx;
 				CardsArray[i].card.transform.position = newpos;
 
-				float newy = float.Parse(cardproperties[8]);
+				float newy = float.Parse(cardproperties[8], CultureInfo.InvariantCulture);
 				Vector3 newpos2 = CardsArray[i].card.transform.position;
 				newpos2.y = newy;
 				CardsArray[i].card.transform.position = newpos2;
 
-				float newz = float.Parse(cardproperties[9]);
+				float newz = float.Parse(cardproperties[9], CultureInfo.InvariantCulture);
 				Vector3 newpos3 = CardsArray[i].card.transform.position;
 				newpos3.z = newz;
 				CardsArray[i].card.transform.position = newpos3;
 
-				float newRX = float.Parse(cardproperties[10]);
+				float newRX = float.Parse(cardproperties[10], CultureInfo.InvariantCulture);
 				Vector3 newrot = CardsArray[i].card.transform.eulerAngles;
 				newrot.x = newRX;
 				CardsArray[i].card.transform.eulerAngles = newrot;
 
-				float newRY = float.Parse(cardproperties[11]);
+				float newRY = float.Parse(cardproperties[11], CultureInfo.InvariantCulture);
 				Vector3 newrot2 = CardsArray[i].card.transform.eulerAngles;
 				newrot2.y = newRY;
 				CardsArray[i].card.transform.eulerAngles = newrot2;
 
-				float newRZ = float.Parse(cardproperties[12]);
+				float newRZ = float.Parse(cardproperties[12], CultureInfo.InvariantCulture);
 				Vector3 newrot3 = CardsArray[i].card.transform.eulerAngles;
 				newrot3.z = newRZ;
 				CardsArray[i].card.transform.eulerAngles = newrot3;
@@ -452,12 +453,12 @@ using UnityEngine.Networking;
 			gameString+=BoolChar(controlscript.thebase) + ",";
 			gameString+=BoolChar(controlscript.helper) + ",";
 			gameString+=CardsArray[i].card.layer.ToString() + ",";
-			gameString+=RoundTwo(CardsArray[i].card.transform.position.x).ToString() + ",";
-			gameString+=RoundTwo(CardsArray[i].card.transform.position.y).ToString() + ",";
-			gameString+=RoundTwo(CardsArray[i].card.transform.position.z).ToString() + ",";
-			gameString+=RoundTwo(CardsArray[i].card.transform.eulerAngles.x).ToString() + ",";
-			gameString+=RoundTwo(CardsArray[i].card.transform.eulerAngles.y).ToString() + ",";
-			gameString+=RoundTwo(CardsArray[i].card.transform.eulerAngles.z).ToString() + ",";
+			gameString+=RoundTwo(CardsArray[i].card.transform.position.x).ToString(CultureInfo.InvariantCulture) + ",";
+			gameString+=RoundTwo(CardsArray[i].card.transform.position.y).ToString(CultureInfo.InvariantCulture) + ",";
+			gameString+=RoundTwo(CardsArray[i].card.transform.position.z).ToString(CultureInfo.InvariantCulture) + ",";
+			gameString+=RoundTwo(CardsArray[i].card.transform.eulerAngles.x).ToString(CultureInfo.InvariantCulture) + ",";
+			gameString+=RoundTwo(CardsArray[i].card.transform.eulerAngles.y).ToString(CultureInfo.InvariantCulture) + ",";
+			gameString+=RoundTwo(CardsArray[i].card.transform.eulerAngles.z).ToString(CultureInfo.InvariantCulture) + ",";
 			string parentbase = "N";
 			for (int j = 0; j < 16; j++) {
 				if (CardsArray[i].card.transform.parent == BasesArray[j].transform) parentbase = "B"+j.ToString();
@@ -771,6 +772,11 @@ using UnityEngine.Networking;
 		yield return post.SendWebRequest();
 		if (post.result != UnityEngine.Networking.UnityWebRequest.Result.Success){
 			Debug.Log("Error:"+post.error);
+			UISettings.finishable = false;
+			// The cards and bases made for the fetched deal give way to those of a random one.
+			for (int i = 0; i < 52; i++) Destroy(CardsArray[i].card);
+			for (int i = 0; i < 8; i++) Destroy(BasesArray[i]);
+			Start();
 		} else {
 			UISettings.savedGame = post.downloadHandler.text;
 			CreateSavedGame();

@@ -2,6 +2,7 @@ using UnityEngine;
 using System.Collections.Generic;
 using System.Collections;
 using System;
+using System.Globalization;
 using UnityEngine.Networking;
 
 [Serializable]
@@ -573,27 +574,27 @@ public class CreateCardsKlondike : MonoBehaviour {
 			mycard.playing =ParseBool(tempbag2[6]);
 			mycard.helper=ParseBool(tempbag2[7]);
 			CardsArray[i].card.layer =Int32.Parse(tempbag2[8]);
-			float xPos=float.Parse(tempbag2[9]);
+			float xPos=float.Parse(tempbag2[9],CultureInfo.InvariantCulture);
 			Vector3 poscard=CardsArray[i].card.transform.position;
 			poscard.x =xPos;
 			CardsArray[i].card.transform.position =poscard;
-			float yPos=float.Parse(tempbag2[10]);
+			float yPos=float.Parse(tempbag2[10],CultureInfo.InvariantCulture);
 			Vector3 poscard2=CardsArray[i].card.transform.position;
 			poscard2.y =yPos;
 			CardsArray[i].card.transform.position =poscard2;
-			float zPos=float.Parse(tempbag2[11]);
+			float zPos=float.Parse(tempbag2[11],CultureInfo.InvariantCulture);
 			Vector3 poscard3=CardsArray[i].card.transform.position;
 			poscard3.z =zPos;
 			CardsArray[i].card.transform.position =poscard3;
-			float xRot=float.Parse(tempbag2[12]);
+			float xRot=float.Parse(tempbag2[12],CultureInfo.InvariantCulture);
 			Vector3 rotcard=CardsArray[i].card.transform.eulerAngles;
 			rotcard.x =xRot;
 			CardsArray[i].card.transform.eulerAngles =rotcard;
-			float yRot=float.Parse(tempbag2[13]);
+			float yRot=float.Parse(tempbag2[13],CultureInfo.InvariantCulture);
 			Vector3 rotcard2=CardsArray[i].card.transform.eulerAngles;
 			rotcard2.y =yRot;
 			CardsArray[i].card.transform.eulerAngles =rotcard2;
-			float zRot=float.Parse(tempbag2[14]);
+			float zRot=float.Parse(tempbag2[14],CultureInfo.InvariantCulture);
 			Vector3 rotcard3=CardsArray[i].card.transform.eulerAngles;
 			rotcard3.z =zRot;
 			CardsArray[i].card.transform.eulerAngles =rotcard3;
@@ -705,12 +706,12 @@ public class CreateCardsKlondike : MonoBehaviour {
 				tempo+=CardsArray[i].card.layer.ToString()+",";
 				// Positions and angles are rounded to two decimals to keep the string short; a
 				// restored card may move up to 0.005 units.
-				tempo+=RoundTwo(CardsArray[i].card.transform.position.x).ToString()+",";
-				tempo+=RoundTwo(CardsArray[i].card.transform.position.y).ToString()+",";
-				tempo+=RoundTwo(CardsArray[i].card.transform.position.z).ToString()+",";
-				tempo+=RoundTwo(CardsArray[i].card.transform.eulerAngles.x).ToString()+",";
-				tempo+=RoundTwo(CardsArray[i].card.transform.eulerAngles.y).ToString()+",";
-				tempo+=RoundTwo(CardsArray[i].card.transform.eulerAngles.z).ToString()+",";
+				tempo+=RoundTwo(CardsArray[i].card.transform.position.x).ToString(CultureInfo.InvariantCulture)+",";
+				tempo+=RoundTwo(CardsArray[i].card.transform.position.y).ToString(CultureInfo.InvariantCulture)+",";
+				tempo+=RoundTwo(CardsArray[i].card.transform.position.z).ToString(CultureInfo.InvariantCulture)+",";
+				tempo+=RoundTwo(CardsArray[i].card.transform.eulerAngles.x).ToString(CultureInfo.InvariantCulture)+",";
+				tempo+=RoundTwo(CardsArray[i].card.transform.eulerAngles.y).ToString(CultureInfo.InvariantCulture)+",";
+				tempo+=RoundTwo(CardsArray[i].card.transform.eulerAngles.z).ToString(CultureInfo.InvariantCulture)+",";
 				string parent="N";
 				for(int q=0;q<12;q++){
 					// The scan does not stop at the first match, so if a parent matched several
@@ -738,7 +739,7 @@ public class CreateCardsKlondike : MonoBehaviour {
 				}
 			}
 		}
-		tempo+=parentofa.ToString ()+"|";
+		tempo+=parentofa.ToString (CultureInfo.InvariantCulture)+"|";
 		parentofa=-1;
 		for(int i=0;i<52;i++){
 			if(card2!=null){
@@ -747,7 +748,7 @@ public class CreateCardsKlondike : MonoBehaviour {
 				}
 			}
 		}
-		tempo+=parentofa.ToString ()+"|";
+		tempo+=parentofa.ToString (CultureInfo.InvariantCulture)+"|";
 		parentofa=-1;
 		for(int i=0;i<52;i++){
 			if(card3!=null){
@@ -756,7 +757,7 @@ public class CreateCardsKlondike : MonoBehaviour {
 				}
 			}
 		}
-		tempo+=parentofa.ToString ()+"|";
+		tempo+=parentofa.ToString (CultureInfo.InvariantCulture)+"|";
 
 		tempo+="D"+DeckArray.Count.ToString()+"|";
 		// Stack.ToArray lists the top first, so walking from Count-1 down writes the stock bottom

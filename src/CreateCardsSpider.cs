@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using System.Text;
 using UnityEngine;
 using UnityEngine.Networking;
@@ -394,9 +395,9 @@ public class CreateCardsSpider : MonoBehaviour {
                     StartCoroutine(GetFinnishableGame());
                     return;
                 } else {
-                    int cardsDealed = 70;
+                    int cardsDealed = 700;
                     if (UISettings.twoSuits) {
-                        cardsDealed = 100;
+                        cardsDealed = 1000;
                     }
                     for (int re = 0; re < cardsDealed; re++) {
                         int indColor = UnityEngine.Random.Range(0, 104);
@@ -621,32 +622,32 @@ public class CreateCardsSpider : MonoBehaviour {
                 cnt.playing = ParseBool(players[6]);
                 cnt.helper = ParseBool(players[7]);
                 CardsArray[w].card.layer = int.Parse(players[8]);
-                float x = float.Parse(players[9]);
+                float x = float.Parse(players[9], CultureInfo.InvariantCulture);
                 Vector3 corrector = CardsArray[w].card.transform.position;
                 corrector.x = x;
                 CardsArray[w].card.transform.position = corrector;
 
-                float y = float.Parse(players[10]);
+                float y = float.Parse(players[10], CultureInfo.InvariantCulture);
                 corrector = CardsArray[w].card.transform.position;
                 corrector.y = y;
                 CardsArray[w].card.transform.position = corrector;
 
-                float z = float.Parse(players[11]);
+                float z = float.Parse(players[11], CultureInfo.InvariantCulture);
                 corrector = CardsArray[w].card.transform.position;
                 corrector.z = z;
                 CardsArray[w].card.transform.position = corrector;
 
-                x = float.Parse(players[12]);
+                x = float.Parse(players[12], CultureInfo.InvariantCulture);
                 corrector = CardsArray[w].card.transform.eulerAngles;
                 corrector.x = x;
                 CardsArray[w].card.transform.eulerAngles = corrector;
 
-                y = float.Parse(players[13]);
+                y = float.Parse(players[13], CultureInfo.InvariantCulture);
                 corrector = CardsArray[w].card.transform.eulerAngles;
                 corrector.y = y;
                 CardsArray[w].card.transform.eulerAngles = corrector;
 
-                z = float.Parse(players[14]);
+                z = float.Parse(players[14], CultureInfo.InvariantCulture);
                 corrector = CardsArray[w].card.transform.eulerAngles;
                 corrector.z = z;
                 CardsArray[w].card.transform.eulerAngles = corrector;
@@ -728,12 +729,12 @@ public class CreateCardsSpider : MonoBehaviour {
             saved += BoolChar(cnt.playing) + ",";
             saved += BoolChar(cnt.helper) + ",";
             saved += CardsArray[w].card.layer + ",";
-            saved += RoundTwo(CardsArray[w].card.transform.position.x) + ",";
-            saved += RoundTwo(CardsArray[w].card.transform.position.y) + ",";
-            saved += RoundTwo(CardsArray[w].card.transform.position.z) + ",";
-            saved += RoundTwo(CardsArray[w].card.transform.eulerAngles.x) + ",";
-            saved += RoundTwo(CardsArray[w].card.transform.eulerAngles.y) + ",";
-            saved += RoundTwo(CardsArray[w].card.transform.eulerAngles.z) + ",";
+            saved += RoundTwo(CardsArray[w].card.transform.position.x).ToString(CultureInfo.InvariantCulture) + ",";
+            saved += RoundTwo(CardsArray[w].card.transform.position.y).ToString(CultureInfo.InvariantCulture) + ",";
+            saved += RoundTwo(CardsArray[w].card.transform.position.z).ToString(CultureInfo.InvariantCulture) + ",";
+            saved += RoundTwo(CardsArray[w].card.transform.eulerAngles.x).ToString(CultureInfo.InvariantCulture) + ",";
+            saved += RoundTwo(CardsArray[w].card.transform.eulerAngles.y).ToString(CultureInfo.InvariantCulture) + ",";
+            saved += RoundTwo(CardsArray[w].card.transform.eulerAngles.z).ToString(CultureInfo.InvariantCulture) + ",";
             string parentcd = "N";
             for (int e = 0; e < 18; e++) {
                 if (CardsArray[w].card.transform.parent == BasesArray[e].transform) {
@@ -1115,6 +1116,15 @@ public class CreateCardsSpider : MonoBehaviour {
 
             if (www.result != UnityWebRequest.Result.Success) {
                 Debug.Log("Error:" + www.error);
+                UISettings.finishable = false;
+                // The cards and bases made for the fetched deal give way to those of a random one.
+                for (int m = 0; m < 104; m++) {
+                    Destroy(CardsArray[m].card);
+                }
+                for (int m = 0; m < 8; m++) {
+                    Destroy(BasesArray[m]);
+                }
+                Start();
             } else {
                 UISettings.savedGame = www.downloadHandler.text;
                 CreateSavedGame();

@@ -387,8 +387,8 @@ public class CreateCardsTripeak : MonoBehaviour {
 				}
 			}
 			tempo+=parent+",";
-			tempo+=IndexOf(bcard.leftson).ToString()+",";
-			tempo+=IndexOf(bcard.rightson).ToString();
+			tempo+=IndexOf(bcard.leftson).ToString(CultureInfo.InvariantCulture)+",";
+			tempo+=IndexOf(bcard.rightson).ToString(CultureInfo.InvariantCulture);
 			tempo+="|";
 		}
 		// Stack.ToArray lists the top first, so walking from the end writes both piles bottom to

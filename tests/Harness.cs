@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -69,10 +70,17 @@ public static class Harness
 		return output.ToString();
 	}
 
-	/// <summary>Quits as the player does (the game saves) and starts again on the same files.</summary>
-	public static void Restart()
+	/// <summary>Quits as the player does (the game saves) and starts again on the same files, on another
+	/// seed so that a discarded save shows as another deal; culture names the locale both run under.</summary>
+	public static void Restart(string culture = null)
 	{
-		Engine.Quit();
-		StartToGame(keepFiles: true);
+		CultureInfo was = CultureInfo.CurrentCulture;
+		if (culture != null) CultureInfo.CurrentCulture = new CultureInfo(culture);
+		try
+		{
+			Engine.Quit();
+			StartToGame(keepFiles: true, seed: 2);
+		}
+		finally { CultureInfo.CurrentCulture = was; }
 	}
 }

@@ -126,6 +126,10 @@ public class KlondikeTests
 		Harness.StartToGame();
 		var (a, b) = Pair(legal: true);
 		Drag(At(a), Onto(b));
+		string moved = Devices.Table();
+		// Swedish writes a decimal comma and its own minus sign (the empty face-up stock slots are -1).
+		Harness.Restart("sv-SE");
+		Assert.Equal(moved, Devices.Table());
 		Draw();
 		string table = Devices.Table();
 

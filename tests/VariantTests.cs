@@ -42,11 +42,12 @@ public class VariantTests
 
 	static void Settle() { Harness.Do("wait 1"); for (int i = 0; i < 200 && GameController.animating; i++) Harness.Do("wait 0.2"); Harness.Do("wait 1"); }
 
-	/// <summary>Quit saves and the next start restores; after 19 moves the next release ends the trial in About.</summary>
+	/// <summary>Quit saves and the next start restores, where the locale writes a decimal comma (Swedish); after
+	/// 19 moves the next release ends the trial in About.</summary>
 	static void RestoredThenTrialEnds(Type create, int card, bool restart = true)
 	{
 		int[] parents = Parents(Cards(create));
-		if (restart) Harness.Restart();
+		if (restart) Harness.Restart("sv-SE");
 		Assert.Equal(parents, Parents(Cards(create)));
 		create.GetField("movescounter").SetValue(null, 19);
 		Press(Cards(create)[card].card.transform);
@@ -100,6 +101,22 @@ public class VariantTests
 		Assert.True(On(a, b));
 	}
 
+	[Theory]
+	[InlineData(1, "Freecell", 52 + 16)]
+	[InlineData(2, "Spider", 104 + 18)]
+	[InlineData(3, "Cruel", 52 + 5)]
+	[InlineData(4, "Canfield", 52 + 9)]
+	public void AnUnreachableFinishableDealFallsBackToOneRandomDeal(int level, string variant, int cardsAndBases)
+	{
+		Harness.NewRun(); PlayerPrefs.SetInt("Level", level); PlayerPrefs.SetInt("Finishable", 1); PlayerPrefs.Save();
+		Harness.StartToGame(keepFiles: true);
+		Settle();
+		Assert.False(UISettings.finishable);
+		Assert.Equal(cardsAndBases, GameObject.Find(variant + "(Clone)").GetComponentsInChildren<Rigidbody>().Length);
+		Assert.Contains(" up ", Devices.Table());
+		Assert.Equal(0, Engine.ExceptionCount);
+	}
+
 	static int[] Columns() => CreateCardsSpider.BasesArray.Skip(8).Select(b => b.GetComponentsInChildren<Rigidbody>().Length - 1).ToArray();
 
 	[Fact]
@@ -108,6 +125,9 @@ public class VariantTests
 		Start(2);
 		var cards = All<ControlCardSpider>(CreateCardsSpider.CardsArray);
 		Assert.Equal(new[] { 6, 6, 6, 6, 5, 5, 5, 5, 5, 5 }, Columns());
+		// The stock is shuffled: from the bottom up, few neighbours follow each other as in the unshuffled deck (2, 3, ... K, A, 2).
+		var stock = CreateCardsSpider.DeckArray.Cast<CardClass>().Reverse().ToList();
+		Assert.InRange(stock.Zip(stock.Skip(1), (x, y) => y.number == x.number % 13 + 1).Count(f => f), 0, 10);
 		Assert.Equal(7, GameObject.Find("Table 1").transform.localScale.x);
 		var tops = cards.Where(k => k.thelast && k.playing).ToList();
 		var (a, b) = Pair(tops, (x, y) => x.mynumber == y.mynumber - 1);
