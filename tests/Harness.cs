@@ -72,15 +72,18 @@ public static class Harness
 
 	/// <summary>Quits as the player does (the game saves) and starts again on the same files, on another
 	/// seed so that a discarded save shows as another deal; culture names the locale both run under.</summary>
-	public static void Restart(string culture = null)
+	public static void Restart(string culture = null) => InCulture(culture, () =>
+	{
+		Engine.Quit();
+		StartToGame(keepFiles: true, seed: 2);
+	});
+
+	/// <summary>Runs the steps under the named locale (null: the current one) and restores the current one.</summary>
+	public static void InCulture(string culture, Action steps)
 	{
 		CultureInfo was = CultureInfo.CurrentCulture;
 		if (culture != null) CultureInfo.CurrentCulture = new CultureInfo(culture);
-		try
-		{
-			Engine.Quit();
-			StartToGame(keepFiles: true, seed: 2);
-		}
+		try { steps(); }
 		finally { CultureInfo.CurrentCulture = was; }
 	}
 }

@@ -1,4 +1,3 @@
-using System.Globalization;
 using System.IO;
 using UnityEngine;
 using Xunit;
@@ -41,10 +40,7 @@ public class IntroTests
 		Assert.Contains("|Game|Load Scene|", events[1]);
 
 		// The quit goes through, and a culture writing dates its own way still queues MM/dd/yyyy|HH:mm:ss.
-		CultureInfo culture = CultureInfo.CurrentCulture;
-		CultureInfo.CurrentCulture = new CultureInfo("de-DE");
-		try { Harness.Do("quit"); }
-		finally { CultureInfo.CurrentCulture = culture; }
+		Harness.InCulture("de-DE", () => Harness.Do("quit"));
 		Assert.True(Application.isQuitting);
 		Assert.Matches(@"\|\d\d/\d\d/\d{4}\|\d\d:\d\d:\d\d\|[^|]*\|Game\|Quit Game\|", File.ReadAllText(queue));
 	}

@@ -63,11 +63,7 @@ public class KlondikeTests
 	{
 		Harness.StartToGame();
 		var (a, b) = Pair(legal: true);
-		Transform was = Card(a).transform.parent;
-		Harness.Do($"ray right {V(At(a))} 1\nwait 0.2\nray right {V(Onto(b) + Vector3.up)} 1\nwait 0.5\nray right 20 1 5 1\nwait 0.5\nray right 20 10 12\nwait 0.5");
-		Assert.InRange((At(a) - new Vector3(20, 1, 5)).magnitude, 0, 1);
-		Harness.Do("trigger right 0\nwait 2");
-		Assert.Same(was, Card(a).transform.parent);
+		VariantTests.Astray(Card(a), Card(b));
 	}
 
 	[Fact]

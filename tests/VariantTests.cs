@@ -35,7 +35,7 @@ public class VariantTests
 
 	/// <summary>Held over a target, then over empty table with the ray raised above the horizon, the card
 	/// stays where the ray left the table and goes back when let go.</summary>
-	static void Astray(Component c, Component over)
+	internal static void Astray(Component c, Component over)
 	{
 		Transform from = c.transform.parent;
 		Press(c);
