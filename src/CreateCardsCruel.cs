@@ -414,7 +414,9 @@ public class CreateCardsCruel : MonoBehaviour {
 
             if (HelperArray.Count == 0)
             {
-                //Game was saved while dealing, so redeal
+                //Game was saved while dealing, so redeal the cards left in the stock, top first
+                for (int i = 0; i < 52; i++) { if (CardsArray[i].card.transform.parent == transform) { DeckArray.Add(CardsArray[i]); } }
+                DeckArray.Sort((a, b) => b.card.transform.position.y.CompareTo(a.card.transform.position.y));
                 StartCoroutine(DealCards());
             }
             UISettings.startNewGame = false;

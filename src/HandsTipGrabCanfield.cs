@@ -17,9 +17,14 @@ public class HandsTipGrabCanfield : MonoBehaviour
 		SceneManager.sceneLoaded += OnSceneLoaded;
 	}
 
+	void OnDestroy()
+	{
+		SceneManager.sceneLoaded -= OnSceneLoaded;
+	}
+
 	/// <summary>
 	/// Resets the debounce on each scene load, since timeSinceLevelLoad restarts then. The handler
-	/// is never unsubscribed.
+	/// is unsubscribed when the card is destroyed.
 	/// </summary>
 	void OnSceneLoaded(Scene scene, LoadSceneMode mode)
 	{

@@ -17,6 +17,11 @@ public class HandsTipGrabCruel : MonoBehaviour
 		SceneManager.sceneLoaded += OnSceneLoaded;
 	}
 
+	void OnDestroy()
+	{
+		SceneManager.sceneLoaded -= OnSceneLoaded;
+	}
+
 	void OnSceneLoaded(Scene scene, LoadSceneMode mode)
 	{
 		clickTime = Time.timeSinceLevelLoad;

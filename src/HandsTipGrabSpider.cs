@@ -21,6 +21,11 @@ public class HandsTipGrabSpider : MonoBehaviour
         SceneManager.sceneLoaded += OnSceneLoaded;
     }
 
+    void OnDestroy()
+    {
+        SceneManager.sceneLoaded -= OnSceneLoaded;
+    }
+
     void OnSceneLoaded(Scene scene, LoadSceneMode mode)
     {
         // Reset on every scene load because Time.timeSinceLevelLoad restarts at zero, and a stale

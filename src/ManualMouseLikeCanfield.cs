@@ -195,7 +195,7 @@ public class ManualMouseLikeCanfield : MonoBehaviour
             {
                 // Uses the interactor's attach point for this card, which gives the ray's origin
                 // and direction.
-                attachT = xrBase.GetAttachTransform((IXRInteractable)this);
+                attachT = xrBase.GetAttachTransform(simple);
             }
             else if (interComp != null)
             {

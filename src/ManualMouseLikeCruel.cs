@@ -193,7 +193,7 @@ public class ManualMouseLikeCruel : MonoBehaviour
             if (xrBase != null)
             {
                 // The attach point for this card gives the ray's origin and direction.
-                attachT = xrBase.GetAttachTransform((IXRInteractable)this);
+                attachT = xrBase.GetAttachTransform(simple);
             }
             else if (interComp != null)
             {

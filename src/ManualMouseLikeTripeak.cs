@@ -197,7 +197,7 @@ public class ManualMouseLikeTripeak : MonoBehaviour
             {
                 // If the attach transform lookup throws, the interactor's own transform is used as
                 // the ray origin.
-                try { rayOrigin = rayBase.GetAttachTransform((IXRInteractable)this); } catch { rayOrigin = rayBase.transform; }
+                try { rayOrigin = rayBase.GetAttachTransform(simple); } catch { rayOrigin = rayBase.transform; }
             }
             else
             {

@@ -67,7 +67,7 @@ public class UINavigation : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Runs a single time, one frame after Start. In the Game scene with no mouse or touch input it
+	/// Runs at the end of every frame from Start on. In the Game scene with no mouse or touch input it
 	/// grabs the screen and compares it with the last grab, rendering every 10th frame when the two
 	/// are identical.
 	/// </summary>
@@ -124,6 +124,7 @@ public class UINavigation : MonoBehaviour
 		{
 			OnDemandRendering.renderFrameInterval = 1;
 		}
+		StartCoroutine(EndOfFrameUpdate());
 	}
 
 	void Update()
