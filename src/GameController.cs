@@ -53,22 +53,22 @@ public class GameController : MonoBehaviour {
             // Exactly one branch matches, so only the field for the running variant is set; the
             // others stay null.
             if (UISettings.gameNames[UISettings.selectedGame] == "Klondike")
-                klondikeobj = Instantiate(klondikepref, new Vector3(0, -2, 0), Quaternion.identity) as GameObject;
+                klondikeobj = Instantiate(klondikepref, new Vector3(0, -2, 0), Quaternion.identity);
             if (UISettings.gameNames[UISettings.selectedGame] == "Freecell")
-                freecellobj = Instantiate(freecellpref, new Vector3(0, -2, 0), Quaternion.identity) as GameObject;
+                freecellobj = Instantiate(freecellpref, new Vector3(0, -2, 0), Quaternion.identity);
             if (UISettings.gameNames[UISettings.selectedGame] == "Spider")
-                spiderobj = Instantiate(spiderpref, new Vector3(0, -2, 0), Quaternion.identity) as GameObject;
+                spiderobj = Instantiate(spiderpref, new Vector3(0, -2, 0), Quaternion.identity);
             if (UISettings.gameNames[UISettings.selectedGame] == "Cruel")
-                cruelobj = Instantiate(cruelpref, new Vector3(0, -2, 0), Quaternion.identity) as GameObject;
+                cruelobj = Instantiate(cruelpref, new Vector3(0, -2, 0), Quaternion.identity);
             if (UISettings.gameNames[UISettings.selectedGame] == "Canfield")
-                canfieldobj = Instantiate(canfieldpref, new Vector3(0, -2, 0), Quaternion.identity) as GameObject;
+                canfieldobj = Instantiate(canfieldpref, new Vector3(0, -2, 0), Quaternion.identity);
             if (UISettings.gameNames[UISettings.selectedGame] == "Tripeak")
-                tripeakobj = Instantiate(tripeakpref, new Vector3(0, -2, 0), Quaternion.identity) as GameObject;
+                tripeakobj = Instantiate(tripeakpref, new Vector3(0, -2, 0), Quaternion.identity);
         }
 
         // This index must be valid for both Tables and TablesMobile, since either array can be
         // used.
-        int selectionIndex = (int)UISettings.selectionSet;    
+        int selectionIndex = UISettings.selectionSet;    
 
 		if (UISettings.showTable) {
             GameObject selectedTable;
