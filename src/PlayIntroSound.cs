@@ -111,7 +111,7 @@ public class PlayIntroSound : MonoBehaviour{
 		UISettings.defaultLanguage = PlayerPrefs.GetInt("Language", deflang);
 		
 		//Check language updates
-		string string1 = "Arabic,1\n"+
+		string defaultLangsVersions = "Arabic,1\n"+
 											"Chinese,1\n"+
 												"English,1\n"+
 													"French,1\n"+
@@ -123,12 +123,12 @@ public class PlayIntroSound : MonoBehaviour{
 																			"Portuguese,1\n"+
 																				"Russian,1\n"+
 																					"Spanish,1";
-		UISettings.langsVersions = PlayerPrefs.GetString("LangVersions",string1);
+		UISettings.langsVersions = PlayerPrefs.GetString("LangVersions",defaultLangsVersions);
 		if(UISettings.langsVersions.Length<50){
-			UISettings.langsVersions=string1;
+			UISettings.langsVersions=defaultLangsVersions;
 		}
 		if(UISettings.langsVersions==null){
-			UISettings.langsVersions=string1;
+			UISettings.langsVersions=defaultLangsVersions;
 		}
 		
 		
