@@ -101,8 +101,7 @@ public class PlayIntroSound : MonoBehaviour{
 				
 		//SET LANGUAGE
 		int deflang = 0;
-		SystemLanguage lng = Application.systemLanguage;
-		string sysLanguage = lng.ToString();
+		string sysLanguage = Application.systemLanguage.ToString();
 		for(int i=0;i<12;i++){
 			if(LanguageManager.langNames[i]==sysLanguage){
 				deflang=i;
