@@ -139,8 +139,7 @@ public class Analytiks : MonoBehaviour
 			string hash = Md5.Md5Sum(unhashed);
 			// The local offset from UTC is taken as the difference between local time and UTC,
 			// rendered as TimeSpan text, padded so a whole offset such as 00:00:00 can be cut too.
-			string withat = (DateTime.Now - DateTime.UtcNow).ToString();
-			string timeZone = withat.PadRight(9, '.').Substring(0, 9);
+			string timeZone = (DateTime.Now - DateTime.UtcNow).ToString().PadRight(9, '.').Substring(0, 9);
 			// If the ninth character is a fractional-second dot, it is trimmed off.
 			if (timeZone[8].ToString() == ".") {
 				timeZone = timeZone.Substring(0, 8);
@@ -226,8 +225,7 @@ public class Analytiks : MonoBehaviour
         // The date and time fields below are cut from fixed positions in the invariant-culture
         // DateTime text (MM/dd/yyyy HH:mm:ss): date at 0..9 and time at 11..18.
         logDate = System.DateTime.Now.ToString (System.Globalization.CultureInfo.InvariantCulture);
-        string withat = (System.DateTime.Now - System.DateTime.UtcNow).ToString();
-        timeZone = withat.PadRight(9, '.').Substring(0, 9);
+        timeZone = (System.DateTime.Now - System.DateTime.UtcNow).ToString().PadRight(9, '.').Substring(0, 9);
 		if (timeZone[8].ToString() == ".") {
 			timeZone = timeZone.Substring(0, 8);
 		}
