@@ -39,7 +39,7 @@ public class AlignWorldToPlayer : MonoBehaviour
     	camForward.Normalize();
     	right.Normalize();
     	
-    	Vector3 up = Vector3.forward;
+    	Vector3 worldForward = Vector3.forward;
     	Vector3 vectorA = xrCamera.forward;
     	Vector3 vectorB = transform.forward;
     	vectorB.x = 0f;
@@ -47,7 +47,7 @@ public class AlignWorldToPlayer : MonoBehaviour
    
     	// This is the camera's pitch measured against world forward. The world is then rotated so
     	// that angle ends at -70 degrees; for example, a pitch of -20 gives a rotation of -50.
-    	float signedAngle = Vector3.SignedAngle(vectorA, up, right);
+    	float signedAngle = Vector3.SignedAngle(vectorA, worldForward, right);
     	
     	signedAngle = -70f - signedAngle;
     	
