@@ -389,9 +389,8 @@ public class ControlCardKlondike : MonoBehaviour {
             Vector3 MousePosWorld;
 
             MousePosWorld = Camera.main.ScreenToWorldPoint(curScreenSpace) + offset;
-            float tobezero = 1.0f;
             // The drag stays on the plane y 1. Only x and z follow the pointer.
-            transform.position = new Vector3(transform.position.x, tobezero, transform.position.z);
+            transform.position = new Vector3(transform.position.x, 1.0f, transform.position.z);
             transform.position = new Vector3(MousePosWorld.x, transform.position.y, transform.position.z);
             transform.position = new Vector3(transform.position.x, transform.position.y, MousePosWorld.z);
         }
@@ -449,8 +448,7 @@ public class ControlCardKlondike : MonoBehaviour {
                         transform.position = originalyposition;
                         transform.rotation = originalrotation;
                         {
-                            float tobezero = 1;
-                            transform.position = new Vector3(transform.position.x, tobezero, transform.position.z);
+                            transform.position = new Vector3(transform.position.x, 1, transform.position.z);
                         }
                         {
                             GetComponent<Rigidbody>().isKinematic = false;
