@@ -187,24 +187,19 @@ public class ControlCardFreecell : MonoBehaviour {
 			if(checkz<9){
 				foreach (Transform child in allchilds){
 					if(child.parent && child.parent.name == "Card Freecell(Clone)"){
-						float theylocal=checky;
-						child.localPosition=new Vector3(child.localPosition.x,theylocal,child.localPosition.z);
-						float thezpos=child.position.z+0.01f;
-						child.position=new Vector3(child.position.x,child.position.y,thezpos);
+						child.localPosition=new Vector3(child.localPosition.x,checky,child.localPosition.z);
+						child.position=new Vector3(child.position.x,child.position.y,child.position.z+0.01f);
 					}
 				}
 			}
 			if(checkz>9.5f){
 				foreach (Transform child in allchilds){
 					if(child.parent && child.parent.name == "Card Freecell(Clone)"){
-						float theylocal=checky;
-						child.localPosition=new Vector3(child.localPosition.x,theylocal,child.localPosition.z);
-						float thezpos=child.position.z-0.01f;
-						child.position=new Vector3(child.position.x,child.position.y,thezpos);
+						child.localPosition=new Vector3(child.localPosition.x,checky,child.localPosition.z);
+						child.position=new Vector3(child.position.x,child.position.y,child.position.z-0.01f);
 						//Correct down
 						if(child.localPosition.y<-0.833f){
-							float theypos=-0.833f;
-							child.localPosition=new Vector3(child.localPosition.x,theypos,child.localPosition.z);
+							child.localPosition=new Vector3(child.localPosition.x,-0.833f,child.localPosition.z);
 						}
 					}
 				}
