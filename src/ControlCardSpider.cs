@@ -244,13 +244,11 @@ public class ControlCardSpider : MonoBehaviour
 				{
 					if(chil.parent && chil.parent.name == "Card Spider(Clone)")
 					{	
-						float newy = maxposy;
 						Vector3 poslocal = chil.localPosition;
-						poslocal.y = newy;
+						poslocal.y = maxposy;
 						chil.localPosition = poslocal;
-						float newz = chil.position.z + 0.01f;
 						Vector3 pos = chil.position;
-						pos.z = newz;
+						pos.z = chil.position.z + 0.01f;
 						chil.position = pos;
 					}
 				}
@@ -262,22 +260,19 @@ public class ControlCardSpider : MonoBehaviour
 				{
 					if(chil.parent && chil.parent.name == "Card Spider(Clone)")
 					{	
-						float newy = maxposy;
 						Vector3 poslocal = chil.localPosition;
-						poslocal.y = newy;
+						poslocal.y = maxposy;
 						chil.localPosition = poslocal;
-						float newz = chil.position.z - 0.01f;
 						Vector3 pos = chil.position;
-						pos.z = newz;
+						pos.z = chil.position.z - 0.01f;
 						chil.position = pos;
 
 						// Pushing back can lower a card below the top of its pile, so y is clamped
 						// back to -0.833 here.
 						if(chil.localPosition.y < -0.84f)
 						{
-							float newy2 = -0.833f;
 							Vector3 poslocal2 = chil.localPosition;
-							poslocal2.y = newy2;
+							poslocal2.y = -0.833f;
 							chil.localPosition = poslocal2;
 						
 						}
@@ -402,8 +397,7 @@ public class ControlCardSpider : MonoBehaviour
 				originalyposition = transform.position;
 				originalrotation = transform.rotation;
 				Vector3 auxpos = transform.position;
-				float tempy = 1;
-				auxpos.y = tempy;
+				auxpos.y = 1;
 				transform.position = auxpos;
 				if(gameObject.layer == 9) gameObject.layer = 10;
 				screenSpace = Camera.main.WorldToScreenPoint(transform.position);
@@ -446,16 +440,13 @@ public class ControlCardSpider : MonoBehaviour
 			Vector3 curScreenSpace = new Vector3(Input.mousePosition.x, Input.mousePosition.y, aux);
 			Vector3 curPosition = Camera.main.ScreenToWorldPoint(curScreenSpace) + offset;
 			Vector3 auxposa1 = transform.position;
-			float tempya1 = 1;
-			auxposa1.y = tempya1;
+			auxposa1.y = 1;
 			transform.position = auxposa1;
 			Vector3 auxpos = transform.position;
-			float tempx = curPosition.x;
-			auxpos.x = tempx;
+			auxpos.x = curPosition.x;
 			transform.position = auxpos;
 			Vector3 auxpos2 = transform.position;
-			float tempz = curPosition.z;
-			auxpos2.z = tempz;
+			auxpos2.z = curPosition.z;
 			transform.position = auxpos2;
 		}
 	}
@@ -525,8 +516,7 @@ public class ControlCardSpider : MonoBehaviour
 						transform.position = originalyposition;
 						transform.rotation = originalrotation;
 						Vector3 auxpos = transform.position;
-						float tempy = 1;
-						auxpos.y = tempy;
+						auxpos.y = 1;
 						transform.position = auxpos;
 						GetComponent<Rigidbody>().isKinematic = false;
 						GetComponent<Rigidbody>().useGravity = true;
@@ -557,8 +547,7 @@ public class ControlCardSpider : MonoBehaviour
 				if(flipable && thelast)
 				{
 					Vector3 auxpos = transform.position;
-					float tempy = 1;
-					auxpos.y = tempy;
+					auxpos.y = 1;
 					transform.position = auxpos;
 					StartCoroutine(FlipCard());
 					flipable = false;
