@@ -444,14 +444,12 @@ public class ControlCardCruel : MonoBehaviour
 					transformPos.y = cardheight;
 					transform.position = transformPos;
 
-					float transformPosx = curPosition.x;
 					Vector3 transformPosx3 = transform.position;
-					transformPosx3.x = transformPosx;
+					transformPosx3.x = curPosition.x;
 					transform.position = transformPosx3;
 
-					float transformPosz = curPosition.z;
 					Vector3 transformPosz3 = transform.position;
-					transformPosz3.z = transformPosz;
+					transformPosz3.z = curPosition.z;
 					transform.position = transformPosz3;
 				}
 			}
