@@ -395,7 +395,7 @@ public class ControlCardCruel : MonoBehaviour
 							// camera pitch (CameraControl.y), so dragging up the screen moves the
 							// card farther away across the tilted table. A pitch of 0 divides by
 							// zero.
-							float distz = screenSpace.z+((float)Input.mousePosition.y - screenSpace.y)*0.03f*Mathf.Cos(CameraControl.y*Mathf.Deg2Rad)/Mathf.Sin(CameraControl.y*Mathf.Deg2Rad);
+							float distz = screenSpace.z+(Input.mousePosition.y - screenSpace.y)*0.03f*Mathf.Cos(CameraControl.y*Mathf.Deg2Rad)/Mathf.Sin(CameraControl.y*Mathf.Deg2Rad);
 							offset = transform.position-Camera.main.ScreenToWorldPoint(new Vector3(Input.mousePosition.x, Input.mousePosition.y,distz));
 
 							thenumber = mynumber;
@@ -433,7 +433,7 @@ public class ControlCardCruel : MonoBehaviour
 			{
 				if(!GameController.animating)
 				{
-					float distz = screenSpace.z+((float)Input.mousePosition.y - screenSpace.y)*0.03f*Mathf.Cos(CameraControl.y*Mathf.Deg2Rad)/Mathf.Sin(CameraControl.y*Mathf.Deg2Rad);
+					float distz = screenSpace.z+(Input.mousePosition.y - screenSpace.y)*0.03f*Mathf.Cos(CameraControl.y*Mathf.Deg2Rad)/Mathf.Sin(CameraControl.y*Mathf.Deg2Rad);
 					Vector3 curScreenSpace = new Vector3(Input.mousePosition.x, Input.mousePosition.y, distz);
 					Vector3 curPosition = Camera.main.ScreenToWorldPoint(curScreenSpace) + offset;
 					float cardheight = 1.0f;
