@@ -181,9 +181,8 @@ public class ControlCardCanfield : MonoBehaviour
                     Transform mychildren = transform.GetChild(0);
                     if (mychildren.localPosition.z < 0f)
                     {
-                        float newZ = 0.02f;
                         Vector3 tmparray = mychildren.localPosition;
-                        tmparray.z = newZ;
+                        tmparray.z = 0.02f;
                         mychildren.localPosition = tmparray;
                     }
                 }
@@ -492,16 +491,12 @@ public class ControlCardCanfield : MonoBehaviour
             temparray2.y = height;
             transform.position = temparray2;
 
-            float temp;
-
-            temp = currentPosition.x;
             Vector3 temparray = transform.position;
-            temparray.x = temp;
+            temparray.x = currentPosition.x;
             transform.position = temparray;
 
-            temp = currentPosition.z;
             Vector3 temparray3 = transform.position;
-            temparray3.z = temp;
+            temparray3.z = currentPosition.z;
             transform.position = temparray3;
         }
     }
