@@ -202,11 +202,9 @@ public class ControlCardTripeak : MonoBehaviour
 		//keep it bouncing
 		if (!bypasslast && thebase && transform.parent && !CreateCardsTripeak.finished && transform.position.y - transform.parent.position.y < 0.025f && !GetComponent<Rigidbody>().isKinematic) //do this is if on the ground
 		{	
-			float best;
 			Vector3 there;
-			best = transform.parent.position.y + 0.0238f;
 			there = transform.position;
-			there.y = best;
+			there.y = transform.parent.position.y + 0.0238f;
 			transform.position = there;
 			GetComponent<Rigidbody>().linearVelocity = new Vector3(0,-10,0);
 			GetComponent<Rigidbody>().angularVelocity = Vector3.zero;
