@@ -243,16 +243,16 @@ public class ControlCardCanfield : MonoBehaviour
             // lies between 9 and 9.5.
             Component[] children = GetComponentsInChildren(typeof(Transform));
             float minz = 15f;
-            float minyp = -5f;
+            float maxyp = -5f;
             foreach (Transform t in children)
             {
                 if (t.parent && t.parent.name == "Card Canfield(Clone)" && t.position.z < minz)
                 {
                     minz = t.position.z;
                 }
-                if (t.parent && t.parent.name == "Card Canfield(Clone)" && t.localPosition.y > minyp)
+                if (t.parent && t.parent.name == "Card Canfield(Clone)" && t.localPosition.y > maxyp)
                 {
-                    minyp = t.localPosition.y;
+                    maxyp = t.localPosition.y;
                 }
             }
 
@@ -263,7 +263,7 @@ public class ControlCardCanfield : MonoBehaviour
                     if (t.parent && t.parent.name == "Card Canfield(Clone)")
                     {
                         Vector3 temparray = t.localPosition;
-                        temparray.y = minyp;
+                        temparray.y = maxyp;
                         t.localPosition = temparray;
 
                         Vector3 temparray3 = t.position;
@@ -280,7 +280,7 @@ public class ControlCardCanfield : MonoBehaviour
                     if (t.parent && t.parent.name == "Card Canfield(Clone)")
                     {
                         Vector3 temparray = t.localPosition;
-                        temparray.y = minyp;
+                        temparray.y = maxyp;
                         t.localPosition = temparray;
 
                         Vector3 temparray3 = t.position;
