@@ -226,8 +226,8 @@ public class ControlCardKlondike : MonoBehaviour {
                             }
                         }
                         if (children.Length > 1) {
-                            Component[] children4 = GetComponentsInChildren(typeof(Rigidbody));
-                            foreach (Rigidbody child in children4) {
+                            Component[] childbodies = GetComponentsInChildren(typeof(Rigidbody));
+                            foreach (Rigidbody child in childbodies) {
                                 // On such a base, every card but the top one is frozen so the
                                 // stack does not slide under physics.
                                 if (((ControlCardKlondike)child.gameObject.GetComponent("ControlCardKlondike")).thelast == false) {
