@@ -91,7 +91,7 @@ public class ControlCardTripeak : MonoBehaviour
 	
 	void Update()
 	{
-		float distancelimit = 10; 
+		float distance = 10; 
 		
 		if (!GameController.animating)
 		{
@@ -99,7 +99,7 @@ public class ControlCardTripeak : MonoBehaviour
 			{
 				// While a card is held (thenumber not 0), distance from the held card to this one
 				// decides whether this card can be a drop target.
-				distancelimit = (thecard.position - transform.position).magnitude;
+				distance = (thecard.position - transform.position).magnitude;
 				dragcount = thecard.GetComponentsInChildren(typeof(Rigidbody)).Length;
 			}
 			
@@ -107,7 +107,7 @@ public class ControlCardTripeak : MonoBehaviour
 			{
 				// A target must be within placerange and one rank above or below, wrapping so 13
 				// and 1 are adjacent, e.g. a held 13 fits on a 12 or a 1.
-				if ((thenumber!=0 && distancelimit < placerange)
+				if ((thenumber!=0 && distance < placerange)
 					&& (thenumber==mynumber-1 || thenumber==mynumber+1 || (thenumber==13 && mynumber==1) || (thenumber==1 && mynumber==13)))
 				{	
 					{
