@@ -181,9 +181,8 @@ public class ControlCardCanfield : MonoBehaviour
                     Transform mychildren = transform.GetChild(0);
                     if (mychildren.localPosition.z < 0f)
                     {
-                        float newZ = 0.02f;
                         Vector3 tmparray = mychildren.localPosition;
-                        tmparray.z = newZ;
+                        tmparray.z = 0.02f;
                         mychildren.localPosition = tmparray;
                     }
                 }
@@ -244,16 +243,16 @@ public class ControlCardCanfield : MonoBehaviour
             // lies between 9 and 9.5.
             Component[] children = GetComponentsInChildren(typeof(Transform));
             float minz = 15f;
-            float minyp = -5f;
+            float maxyp = -5f;
             foreach (Transform t in children)
             {
                 if (t.parent && t.parent.name == "Card Canfield(Clone)" && t.position.z < minz)
                 {
                     minz = t.position.z;
                 }
-                if (t.parent && t.parent.name == "Card Canfield(Clone)" && t.localPosition.y > minyp)
+                if (t.parent && t.parent.name == "Card Canfield(Clone)" && t.localPosition.y > maxyp)
                 {
-                    minyp = t.localPosition.y;
+                    maxyp = t.localPosition.y;
                 }
             }
 
@@ -264,7 +263,7 @@ public class ControlCardCanfield : MonoBehaviour
                     if (t.parent && t.parent.name == "Card Canfield(Clone)")
                     {
                         Vector3 temparray = t.localPosition;
-                        temparray.y = minyp;
+                        temparray.y = maxyp;
                         t.localPosition = temparray;
 
                         Vector3 temparray3 = t.position;
@@ -281,7 +280,7 @@ public class ControlCardCanfield : MonoBehaviour
                     if (t.parent && t.parent.name == "Card Canfield(Clone)")
                     {
                         Vector3 temparray = t.localPosition;
-                        temparray.y = minyp;
+                        temparray.y = maxyp;
                         t.localPosition = temparray;
 
                         Vector3 temparray3 = t.position;
@@ -492,16 +491,12 @@ public class ControlCardCanfield : MonoBehaviour
             temparray2.y = height;
             transform.position = temparray2;
 
-            float temp;
-
-            temp = currentPosition.x;
             Vector3 temparray = transform.position;
-            temparray.x = temp;
+            temparray.x = currentPosition.x;
             transform.position = temparray;
 
-            temp = currentPosition.z;
             Vector3 temparray3 = transform.position;
-            temparray3.z = temp;
+            temparray3.z = currentPosition.z;
             transform.position = temparray3;
         }
     }
