@@ -104,7 +104,7 @@ public class CreateCardsCanfield : MonoBehaviour {
             }
 			
             GameObject tempb = null;
-            tempb = (GameObject)Instantiate(BaseSample, new Vector3(20.45f - 3 * spacing, 0.0f ,(20-offy)), Quaternion.LookRotation(-Vector3.up));
+            tempb = Instantiate(BaseSample, new Vector3(20.45f - 3 * spacing, 0.0f ,(20-offy)), Quaternion.LookRotation(-Vector3.up));
 			tempb.transform.Rotate(0.0f, 180.0f, 0.0f);
 			if(matnumber==1)
 			{
@@ -139,7 +139,7 @@ public class CreateCardsCanfield : MonoBehaviour {
             tempb.SendMessage("ApplySuite", -1);
             tempb.SendMessage("ApplyColor", 4);	
 
-            base1 = (GameObject)Instantiate(BaseSample, new Vector3(20.45f - 3 * spacing + spacing*3, 0.0f, (20 - offy)), Quaternion.LookRotation(-Vector3.up));
+            base1 = Instantiate(BaseSample, new Vector3(20.45f - 3 * spacing + spacing*3, 0.0f, (20 - offy)), Quaternion.LookRotation(-Vector3.up));
             base1.transform.Rotate(0.0f, 180.0f, 0.0f);
 			if(matnumber==1)
 			{
@@ -174,7 +174,7 @@ public class CreateCardsCanfield : MonoBehaviour {
             base1.SendMessage("ApplySuite", 1);
             base1.SendMessage("ApplyColor", -1);	
 
-            base2 = (GameObject)Instantiate(BaseSample, new Vector3(20.45f - 3 * spacing + spacing * 4, 0.0f, (20 - offy)), Quaternion.LookRotation(-Vector3.up));
+            base2 = Instantiate(BaseSample, new Vector3(20.45f - 3 * spacing + spacing * 4, 0.0f, (20 - offy)), Quaternion.LookRotation(-Vector3.up));
 			base2.transform.Rotate(0.0f, 180.0f, 0.0f);
 			if(matnumber==1)
 			{
@@ -208,7 +208,7 @@ public class CreateCardsCanfield : MonoBehaviour {
             base2.SendMessage("ApplySuite", 2);
             base2.SendMessage("ApplyColor", -1);	
 
-            base3 = (GameObject)Instantiate(BaseSample, new Vector3(20.45f - 3 * spacing + spacing * 5, 0.0f, (20 - offy)), Quaternion.LookRotation(-Vector3.up));
+            base3 = Instantiate(BaseSample, new Vector3(20.45f - 3 * spacing + spacing * 5, 0.0f, (20 - offy)), Quaternion.LookRotation(-Vector3.up));
 			base3.transform.Rotate(0.0f, 180.0f, 0.0f);
 			if(matnumber==1)
 			{
@@ -243,7 +243,7 @@ public class CreateCardsCanfield : MonoBehaviour {
             base3.SendMessage("ApplySuite", 3);
             base3.SendMessage("ApplyColor", -1);	
 
-            base4 = (GameObject)Instantiate(BaseSample, new Vector3(20.45f - 3 * spacing + spacing * 6, 0.0f, (20 - offy)), Quaternion.LookRotation(-Vector3.up));
+            base4 = Instantiate(BaseSample, new Vector3(20.45f - 3 * spacing + spacing * 6, 0.0f, (20 - offy)), Quaternion.LookRotation(-Vector3.up));
 			base4.transform.Rotate(0.0f, 180.0f, 0.0f);
 			if(matnumber==1)
 			{
@@ -292,7 +292,7 @@ public class CreateCardsCanfield : MonoBehaviour {
                 CardsArray[i].number = ((i + 1) % 13) + 1;
                 CardsArray[i].suite = (int)Mathf.Floor((float)(i / 13)) + 1;
                 CardsArray[i].color = (CardsArray[i].suite % 2) + 1;
-                CardsArray[i].card = (GameObject)Instantiate(CardSample, new Vector3(20.45f - 3 * spacing, (i + 1) * 0.025f, (20 - offy)), Quaternion.LookRotation(-Vector3.up));
+                CardsArray[i].card = Instantiate(CardSample, new Vector3(20.45f - 3 * spacing, (i + 1) * 0.025f, (20 - offy)), Quaternion.LookRotation(-Vector3.up));
                 CardsArray[i].card.SetActive(true);
 				
 				if(matnumber==1)
@@ -386,7 +386,7 @@ public class CreateCardsCanfield : MonoBehaviour {
                     dealnum -= 1;
 
                     //fer objectes fill
-                    GameObject tempnb = (GameObject)Instantiate(numbermarkpref, base1.transform.position, Quaternion.LookRotation(-Vector3.up));
+                    GameObject tempnb = Instantiate(numbermarkpref, base1.transform.position, Quaternion.LookRotation(-Vector3.up));
                     tempnb.transform.position = new Vector3(base1.transform.position.x, base1.transform.position.y, base1.transform.position.z - 0.8f);
                     tempnb.transform.parent = base1.transform;
                     if (UISettings.mobileCardset)
@@ -400,17 +400,17 @@ public class CreateCardsCanfield : MonoBehaviour {
 
                     tempnb.GetComponent<Renderer>().material = numbermaterial[firstnumber - 1];
 
-                    GameObject tempnb2 = (GameObject)Instantiate(numbermarkpref, base2.transform.position, Quaternion.LookRotation(-Vector3.up));
+                    GameObject tempnb2 = Instantiate(numbermarkpref, base2.transform.position, Quaternion.LookRotation(-Vector3.up));
                     tempnb2.transform.position = new Vector3(base2.transform.position.x, base2.transform.position.y, base2.transform.position.z - 0.8f);
                     tempnb2.transform.parent = base2.transform;
                     tempnb2.GetComponent<Renderer>().material = numbermaterial[firstnumber - 1];
 
-                    GameObject tempnb3 = (GameObject)Instantiate(numbermarkpref, base3.transform.position, Quaternion.LookRotation(-Vector3.up));
+                    GameObject tempnb3 = Instantiate(numbermarkpref, base3.transform.position, Quaternion.LookRotation(-Vector3.up));
                     tempnb3.transform.position = new Vector3(base3.transform.position.x, base3.transform.position.y, base3.transform.position.z - 0.8f);
                     tempnb3.transform.parent = base3.transform;
                     tempnb3.GetComponent<Renderer>().material = numbermaterial[firstnumber - 1];
 
-                    GameObject tempnb4 = (GameObject)Instantiate(numbermarkpref, base4.transform.position, Quaternion.LookRotation(-Vector3.up));
+                    GameObject tempnb4 = Instantiate(numbermarkpref, base4.transform.position, Quaternion.LookRotation(-Vector3.up));
                     tempnb4.transform.position = new Vector3(base4.transform.position.x, base4.transform.position.y, base4.transform.position.z - 0.8f);
                     tempnb4.transform.parent = base4.transform;
                     tempnb4.GetComponent<Renderer>().material = numbermaterial[firstnumber - 1];
@@ -419,7 +419,7 @@ public class CreateCardsCanfield : MonoBehaviour {
                     for (int i = 0; i < 4; i++)        //reserves
                     {
                         float posx = 20.45f - 3 * spacing + spacing * (i + 3);
-                        tempb = (GameObject)Instantiate(BaseSample, new Vector3(posx, 0.0f, (16.5f - offy)), Quaternion.LookRotation(-Vector3.up));
+                        tempb = Instantiate(BaseSample, new Vector3(posx, 0.0f, (16.5f - offy)), Quaternion.LookRotation(-Vector3.up));
                         tempb.transform.Rotate(0.0f, 180.0f, 0.0f);
                         if (matnumber == 1)
                         {
@@ -641,7 +641,7 @@ public class CreateCardsCanfield : MonoBehaviour {
             for (int i = 0; i < 4; i++)        //reserves
             {
                 float posx = 20.45f - 3 * spacing + spacing * (i + 3);
-                GameObject tempb = (GameObject)Instantiate(BaseSample, new Vector3(posx, 0.0f, (16.5f - offy)), Quaternion.LookRotation(-Vector3.up));
+                GameObject tempb = Instantiate(BaseSample, new Vector3(posx, 0.0f, (16.5f - offy)), Quaternion.LookRotation(-Vector3.up));
                 tempb.transform.Rotate(0.0f, 180.0f, 0.0f);
                 if (matnumber == 1)
                 {
@@ -811,7 +811,7 @@ public class CreateCardsCanfield : MonoBehaviour {
             base3.SendMessage("ApplyNumber", firstnumber - 1);
             base4.SendMessage("ApplyNumber", firstnumber - 1);
 
-            GameObject tempnb = (GameObject)Instantiate(numbermarkpref, base1.transform.position, Quaternion.LookRotation(-Vector3.up));
+            GameObject tempnb = Instantiate(numbermarkpref, base1.transform.position, Quaternion.LookRotation(-Vector3.up));
             tempnb.transform.position = new Vector3(base1.transform.position.x, base1.transform.position.y, base1.transform.position.z - 0.8f);
             tempnb.transform.parent = base1.transform;
             if (UISettings.mobileCardset)
@@ -824,17 +824,17 @@ public class CreateCardsCanfield : MonoBehaviour {
             }
             tempnb.GetComponent<Renderer>().material = numbermaterial[firstnumber - 1];
 
-            GameObject tempnb2 = (GameObject)Instantiate(numbermarkpref, base2.transform.position, Quaternion.LookRotation(-Vector3.up));
+            GameObject tempnb2 = Instantiate(numbermarkpref, base2.transform.position, Quaternion.LookRotation(-Vector3.up));
             tempnb2.transform.position = new Vector3(base2.transform.position.x, base2.transform.position.y, base2.transform.position.z - 0.8f);
             tempnb2.transform.parent = base2.transform;
             tempnb2.GetComponent<Renderer>().material = numbermaterial[firstnumber - 1];
 
-            GameObject tempnb3 = (GameObject)Instantiate(numbermarkpref, base3.transform.position, Quaternion.LookRotation(-Vector3.up));
+            GameObject tempnb3 = Instantiate(numbermarkpref, base3.transform.position, Quaternion.LookRotation(-Vector3.up));
             tempnb3.transform.position = new Vector3(base3.transform.position.x, base3.transform.position.y, base3.transform.position.z - 0.8f);
             tempnb3.transform.parent = base3.transform;
             tempnb3.GetComponent<Renderer>().material = numbermaterial[firstnumber - 1];
 
-            GameObject tempnb4 = (GameObject)Instantiate(numbermarkpref, base4.transform.position, Quaternion.LookRotation(-Vector3.up));
+            GameObject tempnb4 = Instantiate(numbermarkpref, base4.transform.position, Quaternion.LookRotation(-Vector3.up));
             tempnb4.transform.position = new Vector3(base4.transform.position.x, base4.transform.position.y, base4.transform.position.z - 0.8f);
             tempnb4.transform.parent = base4.transform;
             tempnb4.GetComponent<Renderer>().material = numbermaterial[firstnumber - 1];

@@ -92,7 +92,7 @@ public class CreateCardsCruel : MonoBehaviour {
 
             //BASE SPOT 1
             GameObject tempgameobject1 = null;
-            tempgameobject1 = (GameObject)Instantiate(BaseSample, new Vector3(20.45f - 3f * spacing, 0f, 20f - offy), Quaternion.LookRotation(-Vector3.up));
+            tempgameobject1 = Instantiate(BaseSample, new Vector3(20.45f - 3f * spacing, 0f, 20f - offy), Quaternion.LookRotation(-Vector3.up));
             tempgameobject1.transform.Rotate(0f, 180, 0f);
             if (matnumber == 1) { tempgameobject1.GetComponent<Renderer>().materials = new Material[] { cardsinfo.Bases1[0], cardsinfo.Bases1[0] }; }
             if (matnumber == 2) { tempgameobject1.GetComponent<Renderer>().materials = new Material[] { cardsinfo.Bases2[0], cardsinfo.Bases2[0] }; }
@@ -110,7 +110,7 @@ public class CreateCardsCruel : MonoBehaviour {
             tempgameobject1.SendMessage("ApplyColor", 4);
 
             //BASE SPOT 2
-            base1 = (GameObject)Instantiate(BaseSample, new Vector3(20.45f - 3f * spacing + spacing * 3, 0f, 20f - offy), Quaternion.LookRotation(-Vector3.up));
+            base1 = Instantiate(BaseSample, new Vector3(20.45f - 3f * spacing + spacing * 3, 0f, 20f - offy), Quaternion.LookRotation(-Vector3.up));
             base1.transform.Rotate(0f, 180, 0f);
             if (matnumber == 1) { base1.GetComponent<Renderer>().materials = new Material[] { cardsinfo.Bases1[1], cardsinfo.Bases1[1] }; }
             if (matnumber == 2) { base1.GetComponent<Renderer>().materials = new Material[] { cardsinfo.Bases2[1], cardsinfo.Bases2[1] }; }
@@ -127,7 +127,7 @@ public class CreateCardsCruel : MonoBehaviour {
             base1.SendMessage("ApplyColor", -1);
 
             //BASE SPOT 3
-            base2 = (GameObject)Instantiate(BaseSample, new Vector3(20.45f - 3f * spacing + spacing * 4, 0f, 20f - offy), Quaternion.LookRotation(-Vector3.up));
+            base2 = Instantiate(BaseSample, new Vector3(20.45f - 3f * spacing + spacing * 4, 0f, 20f - offy), Quaternion.LookRotation(-Vector3.up));
             base2.transform.Rotate(0f, 180, 0f);
             if (matnumber == 1) { base2.GetComponent<Renderer>().materials = new Material[] { cardsinfo.Bases1[2], cardsinfo.Bases1[2] }; }
             if (matnumber == 2) { base2.GetComponent<Renderer>().materials = new Material[] { cardsinfo.Bases2[2], cardsinfo.Bases2[2] }; }
@@ -144,7 +144,7 @@ public class CreateCardsCruel : MonoBehaviour {
             base2.SendMessage("ApplyColor", -1);
 
             //BASE SPOT 4
-            base3 = (GameObject)Instantiate(BaseSample, new Vector3(20.45f - 3f * spacing + spacing * 5, 0f, 20f - offy), Quaternion.LookRotation(-Vector3.up));
+            base3 = Instantiate(BaseSample, new Vector3(20.45f - 3f * spacing + spacing * 5, 0f, 20f - offy), Quaternion.LookRotation(-Vector3.up));
             base3.transform.Rotate(0f, 180, 0f);
             if (matnumber == 1) { base3.GetComponent<Renderer>().materials = new Material[] { cardsinfo.Bases1[3], cardsinfo.Bases1[3] }; }
             if (matnumber == 2) { base3.GetComponent<Renderer>().materials = new Material[] { cardsinfo.Bases2[3], cardsinfo.Bases2[3] }; }
@@ -161,7 +161,7 @@ public class CreateCardsCruel : MonoBehaviour {
             base3.SendMessage("ApplyColor", -1);
 
             //BASE SPOT 5
-            base4 = (GameObject)Instantiate(BaseSample, new Vector3(20.45f - 3f * spacing + spacing * 6, 0f, 20f - offy), Quaternion.LookRotation(-Vector3.up));
+            base4 = Instantiate(BaseSample, new Vector3(20.45f - 3f * spacing + spacing * 6, 0f, 20f - offy), Quaternion.LookRotation(-Vector3.up));
             base4.transform.Rotate(0f, 180, 0f);
             if (matnumber == 1) { base4.GetComponent<Renderer>().materials = new Material[] { cardsinfo.Bases1[4], cardsinfo.Bases1[4] }; }
             if (matnumber == 2) { base4.GetComponent<Renderer>().materials = new Material[] { cardsinfo.Bases2[4], cardsinfo.Bases2[4] }; }
@@ -191,7 +191,7 @@ public class CreateCardsCruel : MonoBehaviour {
                 CardsArray[i].suite = (int)Mathf.Floor(i / 13) + 1;
                 CardsArray[i].color = CardsArray[i].suite % 2 + 1;
 
-                CardsArray[i].card = (GameObject)Instantiate(CardSample, new Vector3(20.45f - 3f * spacing, (i + 1) * 0.025f, 20f - offy), Quaternion.LookRotation(-Vector3.up));
+                CardsArray[i].card = Instantiate(CardSample, new Vector3(20.45f - 3f * spacing, (i + 1) * 0.025f, 20f - offy), Quaternion.LookRotation(-Vector3.up));
                 CardsArray[i].card.SetActive(true);
                 if (matnumber == 1) { CardsArray[i].card.GetComponent<Renderer>().materials = new Material[] { cardsinfo.Backs[0], cardsinfo.Materials1[(CardsArray[i].suite - 1) * 13 + (CardsArray[i].number - 1)] }; }
                 if (matnumber == 2) { CardsArray[i].card.GetComponent<Renderer>().materials = new Material[] { cardsinfo.Backs[1], cardsinfo.Materials2[(CardsArray[i].suite - 1) * 13 + (CardsArray[i].number - 1)] }; }

@@ -211,7 +211,7 @@ using UnityEngine.Networking;
 				CardsArray[i].number = ((i+1) % 13) + 1;
 				CardsArray[i].suite = ((int)Mathf.Floor(i/13)) + 1;
 				CardsArray[i].color = (CardsArray[i].suite % 2) + 1;
-				CardsArray[i].card = (GameObject)Instantiate(CardSample, new Vector3(((20.45f - 3.5f*spacing)+(spacing*0)),((i+1)*0.025f),(20-offy)),Quaternion.LookRotation(-Vector3.up));
+				CardsArray[i].card = Instantiate(CardSample, new Vector3(((20.45f - 3.5f*spacing)+(spacing*0)),((i+1)*0.025f),(20-offy)),Quaternion.LookRotation(-Vector3.up));
 				CardsArray[i].card.SetActive(true);
 				if (matnumber == 1) CardsArray[i].card.GetComponent<Renderer>().materials = new Material[]{SetMaterials.Backs[0], SetMaterials.Materials1[(CardsArray[i].suite-1)*13 + CardsArray[i].number-1]};
 				if (matnumber == 2) CardsArray[i].card.GetComponent<Renderer>().materials = new Material[]{SetMaterials.Backs[1], SetMaterials.Materials2[(CardsArray[i].suite-1)*13 + CardsArray[i].number-1]};

@@ -105,7 +105,7 @@ public class CreateCardsKlondike : MonoBehaviour {
 				BasesArray.Add(null);
 			}
 			GameObject bord=null;
-			bord=(GameObject)Instantiate(BaseSample,new Vector3(20.45f-3*spacing, 0f, 20-offy),Quaternion.LookRotation(-Vector3.up));
+			bord=Instantiate(BaseSample,new Vector3(20.45f-3*spacing, 0f, 20-offy),Quaternion.LookRotation(-Vector3.up));
 			bord.transform.Rotate(0,180,0);
 			if(matnumber==1){
 				bord.GetComponent<Renderer>().materials = new Material[]{cs.Bases1[0],cs.Bases1[0]};
@@ -133,7 +133,7 @@ public class CreateCardsKlondike : MonoBehaviour {
 			bord.SendMessage("ApplySuite",-1);
 			bord.SendMessage("ApplyColor",4);
 			
-			base1=(GameObject)Instantiate(BaseSample,new Vector3(20.45f-3*spacing+spacing*3, 0f, 20-offy),Quaternion.LookRotation(-Vector3.up));
+			base1=Instantiate(BaseSample,new Vector3(20.45f-3*spacing+spacing*3, 0f, 20-offy),Quaternion.LookRotation(-Vector3.up));
 			base1.transform.Rotate(0,180,0);
 			if(matnumber==1){
 				base1.GetComponent<Renderer>().materials = new Material[]{cs.Bases1[1],cs.Bases1[1]};
@@ -161,7 +161,7 @@ public class CreateCardsKlondike : MonoBehaviour {
 			base1.SendMessage("ApplySuite",1);
 			base1.SendMessage("ApplyColor",-1);
 			
-			base2=(GameObject)Instantiate(BaseSample,new Vector3(20.45f-3*spacing+spacing*4, 0f, 20-offy),Quaternion.LookRotation(-Vector3.up));
+			base2=Instantiate(BaseSample,new Vector3(20.45f-3*spacing+spacing*4, 0f, 20-offy),Quaternion.LookRotation(-Vector3.up));
 			base2.transform.Rotate(0,180,0);
 			if(matnumber==1){
 				base2.GetComponent<Renderer>().materials = new Material[]{cs.Bases1[2],cs.Bases1[2]};
@@ -189,7 +189,7 @@ public class CreateCardsKlondike : MonoBehaviour {
 			base2.SendMessage("ApplySuite",2);
 			base2.SendMessage("ApplyColor",-1);
 			
-			base3=(GameObject)Instantiate(BaseSample,new Vector3(20.45f-3*spacing+spacing*5, 0f, 20-offy),Quaternion.LookRotation(-Vector3.up));
+			base3=Instantiate(BaseSample,new Vector3(20.45f-3*spacing+spacing*5, 0f, 20-offy),Quaternion.LookRotation(-Vector3.up));
 			base3.transform.Rotate(0,180,0);
 			if(matnumber==1){
 				base3.GetComponent<Renderer>().materials = new Material[]{cs.Bases1[3],cs.Bases1[3]};
@@ -217,7 +217,7 @@ public class CreateCardsKlondike : MonoBehaviour {
 			base3.SendMessage("ApplySuite",3);
 			base3.SendMessage("ApplyColor",-1);
 			
-			base4=(GameObject)Instantiate(BaseSample,new Vector3(20.45f-3*spacing+spacing*6, 0f, 20-offy),Quaternion.LookRotation(-Vector3.up));
+			base4=Instantiate(BaseSample,new Vector3(20.45f-3*spacing+spacing*6, 0f, 20-offy),Quaternion.LookRotation(-Vector3.up));
 			base4.transform.Rotate(0,180,0);
 			if(matnumber==1){
 				base4.GetComponent<Renderer>().materials = new Material[]{cs.Bases1[4],cs.Bases1[4]};
@@ -262,7 +262,7 @@ public class CreateCardsKlondike : MonoBehaviour {
 				// Color alternates with suit: odd suits get color 2 and even suits get color 1, so
 				// suits 1 and 3 share a color.
 				CardsArray[i].color=(CardsArray[i].suite%2)+1;
-				CardsArray[i].card=(GameObject)Instantiate(CardSample,new Vector3(20.45f-3*spacing, (i+1)*0.025f, 20-offy),Quaternion.LookRotation(-Vector3.up));
+				CardsArray[i].card=Instantiate(CardSample,new Vector3(20.45f-3*spacing, (i+1)*0.025f, 20-offy),Quaternion.LookRotation(-Vector3.up));
 				
 				if(matnumber==1){
 					// The face material index (suite-1)*13+number-1 needs number in 1..13 and
@@ -315,7 +315,7 @@ public class CreateCardsKlondike : MonoBehaviour {
 					for(int i=0;i<7;i++){
 						float posx=20.45f-3*spacing+spacing*i;
 						GameObject bord1=null;
-						bord1=(GameObject)Instantiate(BaseSample,new Vector3(posx, 0f, 16.5f-offy),Quaternion.LookRotation(-Vector3.up));
+						bord1=Instantiate(BaseSample,new Vector3(posx, 0f, 16.5f-offy),Quaternion.LookRotation(-Vector3.up));
 						bord1.transform.Rotate(0,180,0);
 						if(matnumber==1){
 							bord1.GetComponent<Renderer>().materials = new Material[]{cs.Bases1[0],cs.Bases1[0]};
@@ -515,7 +515,7 @@ public class CreateCardsKlondike : MonoBehaviour {
 			float posx=20.45f-3*spacing+spacing*i;
 			Cards cs = (Cards)cards.GetComponent(typeof(Cards));
 			GameObject bord1=null;
-			bord1=(GameObject)Instantiate(BaseSample,new Vector3(posx, 0f, 16.5f-offy),Quaternion.LookRotation(-Vector3.up));
+			bord1=Instantiate(BaseSample,new Vector3(posx, 0f, 16.5f-offy),Quaternion.LookRotation(-Vector3.up));
 			bord1.transform.Rotate(0,180,0);
 			if(matnumber==1){
 				bord1.GetComponent<Renderer>().materials = new Material[]{cs.Bases1[0],cs.Bases1[0]};

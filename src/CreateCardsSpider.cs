@@ -83,7 +83,7 @@ public class CreateCardsSpider : MonoBehaviour {
             for(int ij = 0; ij < 18; ij++) {
                 BasesArray.Add(null);
             }
-            base1 = Instantiate(BaseSample, new Vector3((20.45f - (3.5f * spacing) + spacing * 1), 0, 20 - offy), Quaternion.LookRotation(-Vector3.up)) as GameObject;
+            base1 = Instantiate(BaseSample, new Vector3((20.45f - (3.5f * spacing) + spacing * 1), 0, 20 - offy), Quaternion.LookRotation(-Vector3.up));
             base1.transform.Rotate(0,180,0);
 
             if (matnumber == 1) {
@@ -113,7 +113,7 @@ public class CreateCardsSpider : MonoBehaviour {
             base1.SendMessage("ApplySuite", 1);
             base1.SendMessage("ApplyColor", -1);
 
-            base2 = Instantiate(BaseSample, new Vector3((20.45f - (3.5f * spacing) + spacing * 2), 0, 20 - offy), Quaternion.LookRotation(-Vector3.up)) as GameObject;
+            base2 = Instantiate(BaseSample, new Vector3((20.45f - (3.5f * spacing) + spacing * 2), 0, 20 - offy), Quaternion.LookRotation(-Vector3.up));
             base2.transform.Rotate(0, 180, 0);
 
             if (matnumber == 1) {
@@ -143,7 +143,7 @@ public class CreateCardsSpider : MonoBehaviour {
             base2.SendMessage("ApplySuite", 2);
             base2.SendMessage("ApplyColor", -1);
 
-            base3 = Instantiate(BaseSample, new Vector3((20.45f - (3.5f * spacing) + spacing * 3), 0, 20 - offy), Quaternion.LookRotation(-Vector3.up)) as GameObject;
+            base3 = Instantiate(BaseSample, new Vector3((20.45f - (3.5f * spacing) + spacing * 3), 0, 20 - offy), Quaternion.LookRotation(-Vector3.up));
             base3.transform.Rotate(0, 180, 0);
             int colorNumber = 3;
             if (UISettings.twoSuits) {
@@ -180,7 +180,7 @@ public class CreateCardsSpider : MonoBehaviour {
             base3.SendMessage("ApplyColor", -1);
 
 
-            base4 = Instantiate(BaseSample, new Vector3((20.45f - (3.5f * spacing) + spacing * 4), 0, 20 - offy), Quaternion.LookRotation(-Vector3.up)) as GameObject;
+            base4 = Instantiate(BaseSample, new Vector3((20.45f - (3.5f * spacing) + spacing * 4), 0, 20 - offy), Quaternion.LookRotation(-Vector3.up));
             base4.transform.Rotate(0, 180, 0);
             colorNumber = 4;
             if (UISettings.twoSuits) {
@@ -216,7 +216,7 @@ public class CreateCardsSpider : MonoBehaviour {
             }
             base4.SendMessage("ApplyColor", -1);
 
-            base5 = Instantiate(BaseSample, new Vector3((20.45f - (3.5f * spacing) + spacing * 5), 0, 20 - offy), Quaternion.LookRotation(-Vector3.up)) as GameObject;
+            base5 = Instantiate(BaseSample, new Vector3((20.45f - (3.5f * spacing) + spacing * 5), 0, 20 - offy), Quaternion.LookRotation(-Vector3.up));
             base5.transform.Rotate(0, 180, 0);
 
             if (matnumber == 1) {
@@ -246,7 +246,7 @@ public class CreateCardsSpider : MonoBehaviour {
             base5.SendMessage("ApplySuite", 1);
             base5.SendMessage("ApplyColor", -1);
 
-            base6 = Instantiate(BaseSample, new Vector3((20.45f - (3.5f * spacing) + spacing * 6), 0, 20 - offy), Quaternion.LookRotation(-Vector3.up)) as GameObject;
+            base6 = Instantiate(BaseSample, new Vector3((20.45f - (3.5f * spacing) + spacing * 6), 0, 20 - offy), Quaternion.LookRotation(-Vector3.up));
             base6.transform.Rotate(0, 180, 0);
 
             if (matnumber == 1) {
@@ -276,7 +276,7 @@ public class CreateCardsSpider : MonoBehaviour {
             base6.SendMessage("ApplySuite", 2);
             base6.SendMessage("ApplyColor", -1);
 
-            base7 = Instantiate(BaseSample, new Vector3((20.45f - (3.5f * spacing) + spacing * 7), 0, 20 - offy), Quaternion.LookRotation(-Vector3.up)) as GameObject;
+            base7 = Instantiate(BaseSample, new Vector3((20.45f - (3.5f * spacing) + spacing * 7), 0, 20 - offy), Quaternion.LookRotation(-Vector3.up));
             base7.transform.Rotate(0, 180, 0);
             colorNumber = 3;
             if (UISettings.twoSuits) {
@@ -312,7 +312,7 @@ public class CreateCardsSpider : MonoBehaviour {
             }
             base7.SendMessage("ApplyColor", -1);
 
-            base8 = Instantiate(BaseSample, new Vector3((20.45f - (3.5f * spacing) + spacing * 8), 0, 20 - offy), Quaternion.LookRotation(-Vector3.up)) as GameObject;
+            base8 = Instantiate(BaseSample, new Vector3((20.45f - (3.5f * spacing) + spacing * 8), 0, 20 - offy), Quaternion.LookRotation(-Vector3.up));
             base8.transform.Rotate(0, 180, 0);
             colorNumber = 4;
             if (UISettings.twoSuits) {
@@ -362,7 +362,7 @@ public class CreateCardsSpider : MonoBehaviour {
                     CardsArray[m].suite = (int)(Mathf.Floor(m / 13) % 4) + 1;
                 }
                 CardsArray[m].color = (CardsArray[m].suite % 2) + 1;
-                CardsArray[m].card = Instantiate(CardSample, new Vector3((20.45f - (4 * spacing)), (m + 1) * 0.025f, 20 - offy), Quaternion.LookRotation(-Vector3.up)) as GameObject;
+                CardsArray[m].card = Instantiate(CardSample, new Vector3((20.45f - (4 * spacing)), (m + 1) * 0.025f, 20 - offy), Quaternion.LookRotation(-Vector3.up));
                 CardsArray[m].card.SetActive(true);
 
                 if (matnumber == 1) {
@@ -408,7 +408,7 @@ public class CreateCardsSpider : MonoBehaviour {
                     dealnum = 103;
                     for (int kui = 0; kui < 10; kui++) {
                         float coordx = (20.45f - (4.5f * spacing) + spacing * kui);
-                        GameObject aqu = Instantiate(BaseSample, new Vector3(coordx, 0, 16.5f - offy), Quaternion.LookRotation(-Vector3.up)) as GameObject;
+                        GameObject aqu = Instantiate(BaseSample, new Vector3(coordx, 0, 16.5f - offy), Quaternion.LookRotation(-Vector3.up));
                         aqu.transform.Rotate(0, 180, 0);
 
                         if (matnumber == 1) {
@@ -572,7 +572,7 @@ public class CreateCardsSpider : MonoBehaviour {
             Cards deck = (Cards)cards.GetComponent(typeof(Cards));
             for (w = 0; w < 10; w++) {
                 coordx = (20.45f - (4.5f * spacing) + spacing * w);
-                GameObject go = Instantiate(BaseSample, new Vector3(coordx, 0, 16.5f - offy), Quaternion.LookRotation(-Vector3.up)) as GameObject;
+                GameObject go = Instantiate(BaseSample, new Vector3(coordx, 0, 16.5f - offy), Quaternion.LookRotation(-Vector3.up));
                 go.transform.Rotate(0, 180, 0);
                 if (matnumber == 1) {
                     go.GetComponent<Renderer>().materials = new Material[] { deck.Bases1[0], deck.Bases1[0] };

@@ -92,7 +92,7 @@ public class CreateCardsTripeak : MonoBehaviour {
 				nc.suite=i/13+1;
 				nc.color=(nc.suite%2)+1;
 				// Every card starts face down on the stock spot.
-				nc.card=(GameObject)Instantiate(CardSample,new Vector3(20.45f-4.5f*spacing+spacing*3.5f, (i+1)*0.025f, 11),Quaternion.LookRotation(-Vector3.up));
+				nc.card=Instantiate(CardSample,new Vector3(20.45f-4.5f*spacing+spacing*3.5f, (i+1)*0.025f, 11),Quaternion.LookRotation(-Vector3.up));
 				ApplyMaterials(cs,nc);
 				nc.card.transform.parent=transform;
 				nc.card.SetActive(true);
