@@ -1068,8 +1068,8 @@ public class CreateCardsCruel : MonoBehaviour {
                 }
             }
             GetComponent<AudioSource>().clip = undosound;
-            float tempfloat1 = (MovesArray.Count * 0.01f);
-            GetComponent<AudioSource>().pitch = 1f + tempfloat1;
+            float pitchRise = (MovesArray.Count * 0.01f);
+            GetComponent<AudioSource>().pitch = 1f + pitchRise;
             GetComponent<AudioSource>().volume = UISettings.volumeFX;
             GetComponent<AudioSource>().Play();
         }

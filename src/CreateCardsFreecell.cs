@@ -791,8 +791,8 @@ using UnityEngine.Networking;
 		if (elasticCounter > 0) {
 			if (UISettings.autoPlay) StartCoroutine(HaltAutoPlay());
 			GetComponent<AudioSource>().clip = undosound;
-			float asdf = elasticCounter * 0.01f;
-			GetComponent<AudioSource>().pitch = 1 + asdf;
+			float pitchRise = elasticCounter * 0.01f;
+			GetComponent<AudioSource>().pitch = 1 + pitchRise;
 			GetComponent<AudioSource>().volume = UISettings.volumeFX;
 			GetComponent<AudioSource>().Play();
 			elasticCounter--;

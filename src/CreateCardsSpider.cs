@@ -1149,8 +1149,8 @@ public class CreateCardsSpider : MonoBehaviour {
                 }
             }
             GetComponent<AudioSource>().clip = undosound;
-            float ve = MovesArray.Count * 0.01f;
-            GetComponent<AudioSource>().pitch = 1f + ve;
+            float pitchRise = MovesArray.Count * 0.01f;
+            GetComponent<AudioSource>().pitch = 1f + pitchRise;
             GetComponent<AudioSource>().volume = UISettings.volumeFX;
             GetComponent<AudioSource>().Play();
         }
