@@ -762,8 +762,7 @@ public class CreateCardsCruel : MonoBehaviour {
             if (HelperArray[i].card.transform.parent && HelperArray[i].card.transform.parent.name != "Card Cruel(Clone)")
             {
                 Transform tempcard = HelperArray[i].card.transform;
-                CardClass temp1 = HelperArray[i];
-                DeckArray.Add(temp1);
+                DeckArray.Add(HelperArray[i]);
 
                 while (tempcard.childCount > 0)
                 {
@@ -1057,8 +1056,7 @@ public class CreateCardsCruel : MonoBehaviour {
                 StartCoroutine(HaltAutoPlay());
             }
 
-            bool tempbool = MovesArray.Pop();
-            if (tempbool == true)
+            if (MovesArray.Pop() == true)
             {
                 int tempquant = (int)QuantArray.Pop();
                 HelperArray.Clear();

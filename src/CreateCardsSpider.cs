@@ -1140,8 +1140,7 @@ public class CreateCardsSpider : MonoBehaviour {
             if (UISettings.autoPlay) {
                 StartCoroutine(HaltAutoPlay());
             }
-            bool returner = MovesArray.Pop();
-            if (returner) {
+            if (MovesArray.Pop()) {
                 for (int iq = 0; iq < 10; iq++) {
                     if (HelperArray.Count > 0) {
                         DeckArray.Push(HelperArray.Pop());
