@@ -1221,10 +1221,10 @@ public class CreateCardsCanfield : MonoBehaviour {
                 (DeckArray.ToArray()[j] as CardClass).card.transform.DetachChildren();
                 (DeckArray.ToArray()[j] as CardClass).card.transform.position = new Vector3(20.45f - 3 * spacing, (j + 1) * 0.025f, (20 - offy));
 
-                int thez = 90;
+                int thex = 90;
                 Quaternion tempquat = (DeckArray.ToArray()[j] as CardClass).card.transform.rotation;
                 Vector3 tempRot = tempquat.eulerAngles;
-                tempRot.x = thez;
+                tempRot.x = thex;
                 tempquat.eulerAngles = tempRot;
                 (DeckArray.ToArray()[j] as CardClass).card.transform.rotation = tempquat;
 

@@ -924,9 +924,9 @@ public class CreateCardsSpider : MonoBehaviour {
                 }
                 CardClass card = (CardClass)DeckArray.Pop();
                 HelperArray.Push(card);
-                float z = 2;
+                float y = 2;
                 Vector3 corrector = card.card.transform.position;
-                corrector.y = z;
+                corrector.y = y;
                 card.card.transform.position = corrector;
                 card.card.SendMessage("MoveCard", new Vector3(targetloc.x, 1.5f, targetloc.z));
                 card.card.SendMessage("FlipCard");
