@@ -605,49 +605,49 @@ public class CreateCardsSpider : MonoBehaviour {
             DeckArray = new Stack<object>();
             HelperArray = new Stack<object>();
             MovesArray = new Stack<bool>();
-            string[] games = UISettings.savedGame.Split('|');
+            string[] savedcards = UISettings.savedGame.Split('|');
             ControlCardSpider cnt = null;
             for (w = 0; w < 104; w++) {
                 cnt = (ControlCardSpider)CardsArray[w].card.GetComponent(typeof(ControlCardSpider));
-                string[] players = games[w].Split(',');
-                cnt.mynumber = int.Parse(players[0]);
+                string[] cardproperties = savedcards[w].Split(',');
+                cnt.mynumber = int.Parse(cardproperties[0]);
                 CardsArray[w].number = cnt.mynumber;
-                cnt.mysuite = int.Parse(players[1]);
+                cnt.mysuite = int.Parse(cardproperties[1]);
                 CardsArray[w].suite = cnt.mysuite;
-                cnt.mycolor = int.Parse(players[2]);
+                cnt.mycolor = int.Parse(cardproperties[2]);
                 CardsArray[w].color = cnt.mycolor;
-                cnt.thelast = ParseBool(players[3]);
-                cnt.flipable = ParseBool(players[4]);
-                cnt.thebase = ParseBool(players[5]);
-                cnt.playing = ParseBool(players[6]);
-                cnt.helper = ParseBool(players[7]);
-                CardsArray[w].card.layer = int.Parse(players[8]);
-                float x = float.Parse(players[9], CultureInfo.InvariantCulture);
+                cnt.thelast = ParseBool(cardproperties[3]);
+                cnt.flipable = ParseBool(cardproperties[4]);
+                cnt.thebase = ParseBool(cardproperties[5]);
+                cnt.playing = ParseBool(cardproperties[6]);
+                cnt.helper = ParseBool(cardproperties[7]);
+                CardsArray[w].card.layer = int.Parse(cardproperties[8]);
+                float x = float.Parse(cardproperties[9], CultureInfo.InvariantCulture);
                 Vector3 corrector = CardsArray[w].card.transform.position;
                 corrector.x = x;
                 CardsArray[w].card.transform.position = corrector;
 
-                float y = float.Parse(players[10], CultureInfo.InvariantCulture);
+                float y = float.Parse(cardproperties[10], CultureInfo.InvariantCulture);
                 corrector = CardsArray[w].card.transform.position;
                 corrector.y = y;
                 CardsArray[w].card.transform.position = corrector;
 
-                float z = float.Parse(players[11], CultureInfo.InvariantCulture);
+                float z = float.Parse(cardproperties[11], CultureInfo.InvariantCulture);
                 corrector = CardsArray[w].card.transform.position;
                 corrector.z = z;
                 CardsArray[w].card.transform.position = corrector;
 
-                x = float.Parse(players[12], CultureInfo.InvariantCulture);
+                x = float.Parse(cardproperties[12], CultureInfo.InvariantCulture);
                 corrector = CardsArray[w].card.transform.eulerAngles;
                 corrector.x = x;
                 CardsArray[w].card.transform.eulerAngles = corrector;
 
-                y = float.Parse(players[13], CultureInfo.InvariantCulture);
+                y = float.Parse(cardproperties[13], CultureInfo.InvariantCulture);
                 corrector = CardsArray[w].card.transform.eulerAngles;
                 corrector.y = y;
                 CardsArray[w].card.transform.eulerAngles = corrector;
 
-                z = float.Parse(players[14], CultureInfo.InvariantCulture);
+                z = float.Parse(cardproperties[14], CultureInfo.InvariantCulture);
                 corrector = CardsArray[w].card.transform.eulerAngles;
                 corrector.z = z;
                 CardsArray[w].card.transform.eulerAngles = corrector;
@@ -672,20 +672,20 @@ public class CreateCardsSpider : MonoBehaviour {
                 }
             }
             for (w = 0; w < 104; w++) {
-                string[] players = games[w].Split(',');
-                string position = players[15];
-                if (position[0] != 'N') {
-                    if (position[0] == 'B') {
-                        CardsArray[w].card.transform.parent = BasesArray[int.Parse(position.Substring(1))].transform;
+                string[] cardproperties = savedcards[w].Split(',');
+                string cardparent = cardproperties[15];
+                if (cardparent[0] != 'N') {
+                    if (cardparent[0] == 'B') {
+                        CardsArray[w].card.transform.parent = BasesArray[int.Parse(cardparent.Substring(1))].transform;
                     }
-                    if (position[0] == 'C') {
-                        CardsArray[w].card.transform.parent = CardsArray[int.Parse(position.Substring(1))].card.transform;
+                    if (cardparent[0] == 'C') {
+                        CardsArray[w].card.transform.parent = CardsArray[int.Parse(cardparent.Substring(1))].card.transform;
                     }
                 }
             }
-            for (w = 104; w < games.Length - 1; w++) {
-                if (games[w] != "-1" && !string.IsNullOrEmpty(games[w])) {
-                    DeckArray.Push(CardsArray[int.Parse(games[w])]);
+            for (w = 104; w < savedcards.Length - 1; w++) {
+                if (savedcards[w] != "-1" && !string.IsNullOrEmpty(savedcards[w])) {
+                    DeckArray.Push(CardsArray[int.Parse(savedcards[w])]);
                 }
             }
             UISettings.savedGame = "";
