@@ -226,7 +226,7 @@ using UnityEngine.Networking;
 				CardsArray[i].card.layer=11;
 				CardsArray[i].card.GetComponent<Rigidbody>().isKinematic = true;
 			}
-			float i2 = 0;
+			float posx = 0;
 			if (UISettings.savedGame.Contains("Freecell") == false)
 			{
 				if (UISettings.finishable == true)
@@ -242,8 +242,8 @@ using UnityEngine.Networking;
 				}
 				dealnum = 51;
 				for (int a = 0; a < 8; a++) {
-					i2 = ((20.45f - 3.5f*spacing)+(spacing*a));
-					newBase = Instantiate(BaseSample, new Vector3(i2,0,(16.5f-offy)), Quaternion.LookRotation(-Vector3.up));
+					posx = ((20.45f - 3.5f*spacing)+(spacing*a));
+					newBase = Instantiate(BaseSample, new Vector3(posx,0,(16.5f-offy)), Quaternion.LookRotation(-Vector3.up));
 					newBase.transform.Rotate(0,180,0);
 					if (matnumber == 1) newBase.GetComponent<Renderer>().materials = new Material[]{SetMaterials.Bases1[0], SetMaterials.Bases1[0]};
 					if (matnumber == 2) newBase.GetComponent<Renderer>().materials = new Material[]{SetMaterials.Bases2[0], SetMaterials.Bases2[0]};
@@ -262,7 +262,7 @@ using UnityEngine.Networking;
 					int cardsincol = 7;
 					if (a > 3) cardsincol = 6;
 					for (int b = 0; b < cardsincol; b++) {
-						CardsArray[dealnum].card.transform.position = new Vector3(i2, (b+1) * 0.05f, 16.5f-offy-b);
+						CardsArray[dealnum].card.transform.position = new Vector3(posx, (b+1) * 0.05f, 16.5f-offy-b);
 						CardsArray[dealnum].card.transform.Rotate(0,180,0);
 						if (b == cardsincol-1) CardsArray[dealnum].card.SendMessage("MakeLast",true);
 						if (b == 0) CardsArray[dealnum].card.transform.parent = newBase.transform;
@@ -330,8 +330,8 @@ using UnityEngine.Networking;
 		try
 		{
 			for (int i = 0; i < 8; i++) {
-				var i2 = ((20.45f - 3.5f*spacing)+(spacing*i));
-				GameObject newBase = Instantiate(BaseSample, new Vector3(i2,0,(16.5f-offy)), Quaternion.LookRotation(-Vector3.up));
+				var posx = ((20.45f - 3.5f*spacing)+(spacing*i));
+				GameObject newBase = Instantiate(BaseSample, new Vector3(posx,0,(16.5f-offy)), Quaternion.LookRotation(-Vector3.up));
 				newBase.transform.Rotate(0,180,0);
 				if (matnumber == 1) newBase.GetComponent<Renderer>().materials = new Material[]{cards.GetComponent<Cards>().Bases1[0], cards.GetComponent<Cards>().Bases1[0]};
 				if (matnumber == 2) newBase.GetComponent<Renderer>().materials = new Material[]{cards.GetComponent<Cards>().Bases2[0], cards.GetComponent<Cards>().Bases2[0]};
