@@ -400,10 +400,10 @@ public class CreateCardsSpider : MonoBehaviour {
                         cardsDealed = 1000;
                     }
                     for (int re = 0; re < cardsDealed; re++) {
-                        int indColor = UnityEngine.Random.Range(0, 104);
-                        CardClass cco = CardsArray[indColor];
+                        int rnd = UnityEngine.Random.Range(0, 104);
+                        CardClass cco = CardsArray[rnd];
                         CardsArray.Add(cco);
-                        CardsArray.RemoveAt(indColor);
+                        CardsArray.RemoveAt(rnd);
                     }
                     dealnum = 103;
                     for (int kui = 0; kui < 10; kui++) {
