@@ -91,23 +91,23 @@ public class CreateCardsCruel : MonoBehaviour {
             }
 
             //BASE SPOT 1
-            GameObject tempgameobject1 = null;
-            tempgameobject1 = Instantiate(BaseSample, new Vector3(20.45f - 3f * spacing, 0f, 20f - offy), Quaternion.LookRotation(-Vector3.up));
-            tempgameobject1.transform.Rotate(0f, 180, 0f);
-            if (matnumber == 1) { tempgameobject1.GetComponent<Renderer>().materials = new Material[] { cardsinfo.Bases1[0], cardsinfo.Bases1[0] }; }
-            if (matnumber == 2) { tempgameobject1.GetComponent<Renderer>().materials = new Material[] { cardsinfo.Bases2[0], cardsinfo.Bases2[0] }; }
-            if (matnumber == 3) { tempgameobject1.GetComponent<Renderer>().materials = new Material[] { cardsinfo.Bases3[0], cardsinfo.Bases3[0] }; }
-            if (matnumber == 4) { tempgameobject1.GetComponent<Renderer>().materials = new Material[] { cardsinfo.Bases4[0], cardsinfo.Bases4[0] }; }
-            if (matnumber == 5) { tempgameobject1.GetComponent<Renderer>().materials = new Material[] { cardsinfo.Bases5[0], cardsinfo.Bases5[0] }; }
-            if (matnumber == 6) { tempgameobject1.GetComponent<Renderer>().materials = new Material[] { cardsinfo.Bases6[0], cardsinfo.Bases6[0] }; }
+            GameObject redealbase = null;
+            redealbase = Instantiate(BaseSample, new Vector3(20.45f - 3f * spacing, 0f, 20f - offy), Quaternion.LookRotation(-Vector3.up));
+            redealbase.transform.Rotate(0f, 180, 0f);
+            if (matnumber == 1) { redealbase.GetComponent<Renderer>().materials = new Material[] { cardsinfo.Bases1[0], cardsinfo.Bases1[0] }; }
+            if (matnumber == 2) { redealbase.GetComponent<Renderer>().materials = new Material[] { cardsinfo.Bases2[0], cardsinfo.Bases2[0] }; }
+            if (matnumber == 3) { redealbase.GetComponent<Renderer>().materials = new Material[] { cardsinfo.Bases3[0], cardsinfo.Bases3[0] }; }
+            if (matnumber == 4) { redealbase.GetComponent<Renderer>().materials = new Material[] { cardsinfo.Bases4[0], cardsinfo.Bases4[0] }; }
+            if (matnumber == 5) { redealbase.GetComponent<Renderer>().materials = new Material[] { cardsinfo.Bases5[0], cardsinfo.Bases5[0] }; }
+            if (matnumber == 6) { redealbase.GetComponent<Renderer>().materials = new Material[] { cardsinfo.Bases6[0], cardsinfo.Bases6[0] }; }
 
-            BasesArray[0] = tempgameobject1;
-            tempgameobject1.SetActive(true);
-            tempgameobject1.transform.parent = transform;
-            tempgameobject1.SendMessage("MakeBase", true);
-            tempgameobject1.SendMessage("ApplyNumber", -1);
-            tempgameobject1.SendMessage("ApplySuite", -1);
-            tempgameobject1.SendMessage("ApplyColor", 4);
+            BasesArray[0] = redealbase;
+            redealbase.SetActive(true);
+            redealbase.transform.parent = transform;
+            redealbase.SendMessage("MakeBase", true);
+            redealbase.SendMessage("ApplyNumber", -1);
+            redealbase.SendMessage("ApplySuite", -1);
+            redealbase.SendMessage("ApplyColor", 4);
 
             //BASE SPOT 2
             base1 = Instantiate(BaseSample, new Vector3(20.45f - 3f * spacing + spacing * 3, 0f, 20f - offy), Quaternion.LookRotation(-Vector3.up));
