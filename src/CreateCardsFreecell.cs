@@ -211,7 +211,7 @@ using UnityEngine.Networking;
 				CardsArray[i].number = ((i+1) % 13) + 1;
 				CardsArray[i].suite = ((int)Mathf.Floor(i/13)) + 1;
 				CardsArray[i].color = (CardsArray[i].suite % 2) + 1;
-				CardsArray[i].card = (GameObject)Instantiate(CardSample, new Vector3(((20.45f - 3.5f*spacing)+(spacing*0)),((i+1)*0.025f),(20-offy)),Quaternion.LookRotation(-Vector3.up));
+				CardsArray[i].card = Instantiate(CardSample, new Vector3(((20.45f - 3.5f*spacing)+(spacing*0)),((i+1)*0.025f),(20-offy)),Quaternion.LookRotation(-Vector3.up));
 				CardsArray[i].card.SetActive(true);
 				if (matnumber == 1) CardsArray[i].card.GetComponent<Renderer>().materials = new Material[]{SetMaterials.Backs[0], SetMaterials.Materials1[(CardsArray[i].suite-1)*13 + CardsArray[i].number-1]};
 				if (matnumber == 2) CardsArray[i].card.GetComponent<Renderer>().materials = new Material[]{SetMaterials.Backs[1], SetMaterials.Materials2[(CardsArray[i].suite-1)*13 + CardsArray[i].number-1]};
@@ -226,7 +226,7 @@ using UnityEngine.Networking;
 				CardsArray[i].card.layer=11;
 				CardsArray[i].card.GetComponent<Rigidbody>().isKinematic = true;
 			}
-			float i2 = 0;
+			float posx = 0;
 			if (UISettings.savedGame.Contains("Freecell") == false)
 			{
 				if (UISettings.finishable == true)
@@ -242,8 +242,8 @@ using UnityEngine.Networking;
 				}
 				dealnum = 51;
 				for (int a = 0; a < 8; a++) {
-					i2 = ((20.45f - 3.5f*spacing)+(spacing*a));
-					newBase = Instantiate(BaseSample, new Vector3(i2,0,(16.5f-offy)), Quaternion.LookRotation(-Vector3.up));
+					posx = ((20.45f - 3.5f*spacing)+(spacing*a));
+					newBase = Instantiate(BaseSample, new Vector3(posx,0,(16.5f-offy)), Quaternion.LookRotation(-Vector3.up));
 					newBase.transform.Rotate(0,180,0);
 					if (matnumber == 1) newBase.GetComponent<Renderer>().materials = new Material[]{SetMaterials.Bases1[0], SetMaterials.Bases1[0]};
 					if (matnumber == 2) newBase.GetComponent<Renderer>().materials = new Material[]{SetMaterials.Bases2[0], SetMaterials.Bases2[0]};
@@ -262,7 +262,7 @@ using UnityEngine.Networking;
 					int cardsincol = 7;
 					if (a > 3) cardsincol = 6;
 					for (int b = 0; b < cardsincol; b++) {
-						CardsArray[dealnum].card.transform.position = new Vector3(i2, (b+1) * 0.05f, 16.5f-offy-b);
+						CardsArray[dealnum].card.transform.position = new Vector3(posx, (b+1) * 0.05f, 16.5f-offy-b);
 						CardsArray[dealnum].card.transform.Rotate(0,180,0);
 						if (b == cardsincol-1) CardsArray[dealnum].card.SendMessage("MakeLast",true);
 						if (b == 0) CardsArray[dealnum].card.transform.parent = newBase.transform;
@@ -330,8 +330,8 @@ using UnityEngine.Networking;
 		try
 		{
 			for (int i = 0; i < 8; i++) {
-				var i2 = ((20.45f - 3.5f*spacing)+(spacing*i));
-				GameObject newBase = Instantiate(BaseSample, new Vector3(i2,0,(16.5f-offy)), Quaternion.LookRotation(-Vector3.up));
+				var posx = ((20.45f - 3.5f*spacing)+(spacing*i));
+				GameObject newBase = Instantiate(BaseSample, new Vector3(posx,0,(16.5f-offy)), Quaternion.LookRotation(-Vector3.up));
 				newBase.transform.Rotate(0,180,0);
 				if (matnumber == 1) newBase.GetComponent<Renderer>().materials = new Material[]{cards.GetComponent<Cards>().Bases1[0], cards.GetComponent<Cards>().Bases1[0]};
 				if (matnumber == 2) newBase.GetComponent<Renderer>().materials = new Material[]{cards.GetComponent<Cards>().Bases2[0], cards.GetComponent<Cards>().Bases2[0]};
@@ -791,8 +791,8 @@ using UnityEngine.Networking;
 		if (elasticCounter > 0) {
 			if (UISettings.autoPlay) StartCoroutine(HaltAutoPlay());
 			GetComponent<AudioSource>().clip = undosound;
-			float asdf = elasticCounter * 0.01f;
-			GetComponent<AudioSource>().pitch = 1 + asdf;
+			float pitchRise = elasticCounter * 0.01f;
+			GetComponent<AudioSource>().pitch = 1 + pitchRise;
 			GetComponent<AudioSource>().volume = UISettings.volumeFX;
 			GetComponent<AudioSource>().Play();
 			elasticCounter--;

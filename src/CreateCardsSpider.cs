@@ -83,7 +83,7 @@ public class CreateCardsSpider : MonoBehaviour {
             for(int ij = 0; ij < 18; ij++) {
                 BasesArray.Add(null);
             }
-            base1 = Instantiate(BaseSample, new Vector3((20.45f - (3.5f * spacing) + spacing * 1), 0, 20 - offy), Quaternion.LookRotation(-Vector3.up)) as GameObject;
+            base1 = Instantiate(BaseSample, new Vector3((20.45f - (3.5f * spacing) + spacing * 1), 0, 20 - offy), Quaternion.LookRotation(-Vector3.up));
             base1.transform.Rotate(0,180,0);
 
             if (matnumber == 1) {
@@ -113,7 +113,7 @@ public class CreateCardsSpider : MonoBehaviour {
             base1.SendMessage("ApplySuite", 1);
             base1.SendMessage("ApplyColor", -1);
 
-            base2 = Instantiate(BaseSample, new Vector3((20.45f - (3.5f * spacing) + spacing * 2), 0, 20 - offy), Quaternion.LookRotation(-Vector3.up)) as GameObject;
+            base2 = Instantiate(BaseSample, new Vector3((20.45f - (3.5f * spacing) + spacing * 2), 0, 20 - offy), Quaternion.LookRotation(-Vector3.up));
             base2.transform.Rotate(0, 180, 0);
 
             if (matnumber == 1) {
@@ -143,7 +143,7 @@ public class CreateCardsSpider : MonoBehaviour {
             base2.SendMessage("ApplySuite", 2);
             base2.SendMessage("ApplyColor", -1);
 
-            base3 = Instantiate(BaseSample, new Vector3((20.45f - (3.5f * spacing) + spacing * 3), 0, 20 - offy), Quaternion.LookRotation(-Vector3.up)) as GameObject;
+            base3 = Instantiate(BaseSample, new Vector3((20.45f - (3.5f * spacing) + spacing * 3), 0, 20 - offy), Quaternion.LookRotation(-Vector3.up));
             base3.transform.Rotate(0, 180, 0);
             int colorNumber = 3;
             if (UISettings.twoSuits) {
@@ -180,7 +180,7 @@ public class CreateCardsSpider : MonoBehaviour {
             base3.SendMessage("ApplyColor", -1);
 
 
-            base4 = Instantiate(BaseSample, new Vector3((20.45f - (3.5f * spacing) + spacing * 4), 0, 20 - offy), Quaternion.LookRotation(-Vector3.up)) as GameObject;
+            base4 = Instantiate(BaseSample, new Vector3((20.45f - (3.5f * spacing) + spacing * 4), 0, 20 - offy), Quaternion.LookRotation(-Vector3.up));
             base4.transform.Rotate(0, 180, 0);
             colorNumber = 4;
             if (UISettings.twoSuits) {
@@ -216,7 +216,7 @@ public class CreateCardsSpider : MonoBehaviour {
             }
             base4.SendMessage("ApplyColor", -1);
 
-            base5 = Instantiate(BaseSample, new Vector3((20.45f - (3.5f * spacing) + spacing * 5), 0, 20 - offy), Quaternion.LookRotation(-Vector3.up)) as GameObject;
+            base5 = Instantiate(BaseSample, new Vector3((20.45f - (3.5f * spacing) + spacing * 5), 0, 20 - offy), Quaternion.LookRotation(-Vector3.up));
             base5.transform.Rotate(0, 180, 0);
 
             if (matnumber == 1) {
@@ -246,7 +246,7 @@ public class CreateCardsSpider : MonoBehaviour {
             base5.SendMessage("ApplySuite", 1);
             base5.SendMessage("ApplyColor", -1);
 
-            base6 = Instantiate(BaseSample, new Vector3((20.45f - (3.5f * spacing) + spacing * 6), 0, 20 - offy), Quaternion.LookRotation(-Vector3.up)) as GameObject;
+            base6 = Instantiate(BaseSample, new Vector3((20.45f - (3.5f * spacing) + spacing * 6), 0, 20 - offy), Quaternion.LookRotation(-Vector3.up));
             base6.transform.Rotate(0, 180, 0);
 
             if (matnumber == 1) {
@@ -276,7 +276,7 @@ public class CreateCardsSpider : MonoBehaviour {
             base6.SendMessage("ApplySuite", 2);
             base6.SendMessage("ApplyColor", -1);
 
-            base7 = Instantiate(BaseSample, new Vector3((20.45f - (3.5f * spacing) + spacing * 7), 0, 20 - offy), Quaternion.LookRotation(-Vector3.up)) as GameObject;
+            base7 = Instantiate(BaseSample, new Vector3((20.45f - (3.5f * spacing) + spacing * 7), 0, 20 - offy), Quaternion.LookRotation(-Vector3.up));
             base7.transform.Rotate(0, 180, 0);
             colorNumber = 3;
             if (UISettings.twoSuits) {
@@ -312,7 +312,7 @@ public class CreateCardsSpider : MonoBehaviour {
             }
             base7.SendMessage("ApplyColor", -1);
 
-            base8 = Instantiate(BaseSample, new Vector3((20.45f - (3.5f * spacing) + spacing * 8), 0, 20 - offy), Quaternion.LookRotation(-Vector3.up)) as GameObject;
+            base8 = Instantiate(BaseSample, new Vector3((20.45f - (3.5f * spacing) + spacing * 8), 0, 20 - offy), Quaternion.LookRotation(-Vector3.up));
             base8.transform.Rotate(0, 180, 0);
             colorNumber = 4;
             if (UISettings.twoSuits) {
@@ -362,7 +362,7 @@ public class CreateCardsSpider : MonoBehaviour {
                     CardsArray[m].suite = (int)(Mathf.Floor(m / 13) % 4) + 1;
                 }
                 CardsArray[m].color = (CardsArray[m].suite % 2) + 1;
-                CardsArray[m].card = Instantiate(CardSample, new Vector3((20.45f - (4 * spacing)), (m + 1) * 0.025f, 20 - offy), Quaternion.LookRotation(-Vector3.up)) as GameObject;
+                CardsArray[m].card = Instantiate(CardSample, new Vector3((20.45f - (4 * spacing)), (m + 1) * 0.025f, 20 - offy), Quaternion.LookRotation(-Vector3.up));
                 CardsArray[m].card.SetActive(true);
 
                 if (matnumber == 1) {
@@ -400,15 +400,15 @@ public class CreateCardsSpider : MonoBehaviour {
                         cardsDealed = 1000;
                     }
                     for (int re = 0; re < cardsDealed; re++) {
-                        int indColor = UnityEngine.Random.Range(0, 104);
-                        CardClass cco = CardsArray[indColor];
+                        int rnd = UnityEngine.Random.Range(0, 104);
+                        CardClass cco = CardsArray[rnd];
                         CardsArray.Add(cco);
-                        CardsArray.RemoveAt(indColor);
+                        CardsArray.RemoveAt(rnd);
                     }
                     dealnum = 103;
                     for (int kui = 0; kui < 10; kui++) {
                         float coordx = (20.45f - (4.5f * spacing) + spacing * kui);
-                        GameObject aqu = Instantiate(BaseSample, new Vector3(coordx, 0, 16.5f - offy), Quaternion.LookRotation(-Vector3.up)) as GameObject;
+                        GameObject aqu = Instantiate(BaseSample, new Vector3(coordx, 0, 16.5f - offy), Quaternion.LookRotation(-Vector3.up));
                         aqu.transform.Rotate(0, 180, 0);
 
                         if (matnumber == 1) {
@@ -572,7 +572,7 @@ public class CreateCardsSpider : MonoBehaviour {
             Cards deck = (Cards)cards.GetComponent(typeof(Cards));
             for (w = 0; w < 10; w++) {
                 coordx = (20.45f - (4.5f * spacing) + spacing * w);
-                GameObject go = Instantiate(BaseSample, new Vector3(coordx, 0, 16.5f - offy), Quaternion.LookRotation(-Vector3.up)) as GameObject;
+                GameObject go = Instantiate(BaseSample, new Vector3(coordx, 0, 16.5f - offy), Quaternion.LookRotation(-Vector3.up));
                 go.transform.Rotate(0, 180, 0);
                 if (matnumber == 1) {
                     go.GetComponent<Renderer>().materials = new Material[] { deck.Bases1[0], deck.Bases1[0] };
@@ -605,49 +605,49 @@ public class CreateCardsSpider : MonoBehaviour {
             DeckArray = new Stack<object>();
             HelperArray = new Stack<object>();
             MovesArray = new Stack<bool>();
-            string[] games = UISettings.savedGame.Split('|');
+            string[] savedcards = UISettings.savedGame.Split('|');
             ControlCardSpider cnt = null;
             for (w = 0; w < 104; w++) {
                 cnt = (ControlCardSpider)CardsArray[w].card.GetComponent(typeof(ControlCardSpider));
-                string[] players = games[w].Split(',');
-                cnt.mynumber = int.Parse(players[0]);
+                string[] cardproperties = savedcards[w].Split(',');
+                cnt.mynumber = int.Parse(cardproperties[0]);
                 CardsArray[w].number = cnt.mynumber;
-                cnt.mysuite = int.Parse(players[1]);
+                cnt.mysuite = int.Parse(cardproperties[1]);
                 CardsArray[w].suite = cnt.mysuite;
-                cnt.mycolor = int.Parse(players[2]);
+                cnt.mycolor = int.Parse(cardproperties[2]);
                 CardsArray[w].color = cnt.mycolor;
-                cnt.thelast = ParseBool(players[3]);
-                cnt.flipable = ParseBool(players[4]);
-                cnt.thebase = ParseBool(players[5]);
-                cnt.playing = ParseBool(players[6]);
-                cnt.helper = ParseBool(players[7]);
-                CardsArray[w].card.layer = int.Parse(players[8]);
-                float x = float.Parse(players[9], CultureInfo.InvariantCulture);
+                cnt.thelast = ParseBool(cardproperties[3]);
+                cnt.flipable = ParseBool(cardproperties[4]);
+                cnt.thebase = ParseBool(cardproperties[5]);
+                cnt.playing = ParseBool(cardproperties[6]);
+                cnt.helper = ParseBool(cardproperties[7]);
+                CardsArray[w].card.layer = int.Parse(cardproperties[8]);
+                float x = float.Parse(cardproperties[9], CultureInfo.InvariantCulture);
                 Vector3 corrector = CardsArray[w].card.transform.position;
                 corrector.x = x;
                 CardsArray[w].card.transform.position = corrector;
 
-                float y = float.Parse(players[10], CultureInfo.InvariantCulture);
+                float y = float.Parse(cardproperties[10], CultureInfo.InvariantCulture);
                 corrector = CardsArray[w].card.transform.position;
                 corrector.y = y;
                 CardsArray[w].card.transform.position = corrector;
 
-                float z = float.Parse(players[11], CultureInfo.InvariantCulture);
+                float z = float.Parse(cardproperties[11], CultureInfo.InvariantCulture);
                 corrector = CardsArray[w].card.transform.position;
                 corrector.z = z;
                 CardsArray[w].card.transform.position = corrector;
 
-                x = float.Parse(players[12], CultureInfo.InvariantCulture);
+                x = float.Parse(cardproperties[12], CultureInfo.InvariantCulture);
                 corrector = CardsArray[w].card.transform.eulerAngles;
                 corrector.x = x;
                 CardsArray[w].card.transform.eulerAngles = corrector;
 
-                y = float.Parse(players[13], CultureInfo.InvariantCulture);
+                y = float.Parse(cardproperties[13], CultureInfo.InvariantCulture);
                 corrector = CardsArray[w].card.transform.eulerAngles;
                 corrector.y = y;
                 CardsArray[w].card.transform.eulerAngles = corrector;
 
-                z = float.Parse(players[14], CultureInfo.InvariantCulture);
+                z = float.Parse(cardproperties[14], CultureInfo.InvariantCulture);
                 corrector = CardsArray[w].card.transform.eulerAngles;
                 corrector.z = z;
                 CardsArray[w].card.transform.eulerAngles = corrector;
@@ -672,20 +672,20 @@ public class CreateCardsSpider : MonoBehaviour {
                 }
             }
             for (w = 0; w < 104; w++) {
-                string[] players = games[w].Split(',');
-                string position = players[15];
-                if (position[0] != 'N') {
-                    if (position[0] == 'B') {
-                        CardsArray[w].card.transform.parent = BasesArray[int.Parse(position.Substring(1))].transform;
+                string[] cardproperties = savedcards[w].Split(',');
+                string cardparent = cardproperties[15];
+                if (cardparent[0] != 'N') {
+                    if (cardparent[0] == 'B') {
+                        CardsArray[w].card.transform.parent = BasesArray[int.Parse(cardparent.Substring(1))].transform;
                     }
-                    if (position[0] == 'C') {
-                        CardsArray[w].card.transform.parent = CardsArray[int.Parse(position.Substring(1))].card.transform;
+                    if (cardparent[0] == 'C') {
+                        CardsArray[w].card.transform.parent = CardsArray[int.Parse(cardparent.Substring(1))].card.transform;
                     }
                 }
             }
-            for (w = 104; w < games.Length - 1; w++) {
-                if (games[w] != "-1" && !string.IsNullOrEmpty(games[w])) {
-                    DeckArray.Push(CardsArray[int.Parse(games[w])]);
+            for (w = 104; w < savedcards.Length - 1; w++) {
+                if (savedcards[w] != "-1" && !string.IsNullOrEmpty(savedcards[w])) {
+                    DeckArray.Push(CardsArray[int.Parse(savedcards[w])]);
                 }
             }
             UISettings.savedGame = "";
@@ -924,9 +924,9 @@ public class CreateCardsSpider : MonoBehaviour {
                 }
                 CardClass card = (CardClass)DeckArray.Pop();
                 HelperArray.Push(card);
-                float z = 2;
+                float y = 2;
                 Vector3 corrector = card.card.transform.position;
-                corrector.y = z;
+                corrector.y = y;
                 card.card.transform.position = corrector;
                 card.card.SendMessage("MoveCard", new Vector3(targetloc.x, 1.5f, targetloc.z));
                 card.card.SendMessage("FlipCard");
@@ -1140,8 +1140,7 @@ public class CreateCardsSpider : MonoBehaviour {
             if (UISettings.autoPlay) {
                 StartCoroutine(HaltAutoPlay());
             }
-            bool returner = MovesArray.Pop();
-            if (returner) {
+            if (MovesArray.Pop()) {
                 for (int iq = 0; iq < 10; iq++) {
                     if (HelperArray.Count > 0) {
                         DeckArray.Push(HelperArray.Pop());
@@ -1149,8 +1148,8 @@ public class CreateCardsSpider : MonoBehaviour {
                 }
             }
             GetComponent<AudioSource>().clip = undosound;
-            float ve = MovesArray.Count * 0.01f;
-            GetComponent<AudioSource>().pitch = 1f + ve;
+            float pitchRise = MovesArray.Count * 0.01f;
+            GetComponent<AudioSource>().pitch = 1f + pitchRise;
             GetComponent<AudioSource>().volume = UISettings.volumeFX;
             GetComponent<AudioSource>().Play();
         }
